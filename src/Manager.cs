@@ -12,7 +12,6 @@ using System.Data.OleDb;
 using Xceed.Zip;
 using Xceed.FileSystem;
 using SQLBackupAgent;
-using ADODB;
 
 namespace Delete.UIControls
 {
@@ -80,6 +79,15 @@ namespace Delete.UIControls
         public static extern string DxSystemErrorText(int ErrorNum);
 
         public enum Log_Level { Log_Standard, Log_Detailed, Log_Verbose, Log_Trace };
+        /// <summary>
+        /// Log levels named at WriteLog calls: General messages are always written, Debug ones
+        /// from LogLevel 3.
+        /// </summary>
+        public static class LogFileFlag
+        {
+            public const int General = 0;
+            public const int Debug = 3;
+        }
         private static string strIsDevLog = String.Empty;
 
         private static int iDBType = 0;
@@ -179,7 +187,7 @@ namespace Delete.UIControls
             get { return bCSBackup; }
             set { bCSBackup = value; }
         }
-        private static string sBackupLocation = null;
+        private static string sBackupLocation = "All";
         public static string BackupLocation
         {
 
@@ -1135,7 +1143,7 @@ namespace Delete.UIControls
                                                 // The client database folder comes from the
                                                 // registry. If the key or value is missing, a fixed
                                                 // default path is used.
-                                                RegistryKey regKey = RegistryKey.OpenRemoteBaseKey(RegistryHive.LocalMachine, "");
+                                                RegistryKey regKey = Registry.LocalMachine;
                                                 RegistryKey settingsKey = regKey.OpenSubKey("Software\\FennoVik, Inc.\\Remote Backup\\Settings");
                                                 try
                                                 {
@@ -1817,7 +1825,7 @@ namespace Delete.UIControls
     {
         long iStatus;
         bool bFinished = false;
-        RegistryKey regKey = RegistryKey.OpenRemoteBaseKey(RegistryHive.LocalMachine, "");
+        RegistryKey regKey = Registry.LocalMachine;
         RegistryKey settingsKey = regKey.OpenSubKey("Software\\FennoVik, Inc.\\Remote Backup\\Settings");
             // Priority is read but not used in this method. Both the open and the read throw if
             // the settings key is absent.
@@ -2045,7 +2053,7 @@ namespace Delete.UIControls
                     }
 
                     sCon.CursorLocation = ADODB.CursorLocationEnum.adUseClient;
-                    RegistryKey Reg = RegistryKey.OpenRemoteBaseKey(RegistryHive.LocalMachine, "");
+                    RegistryKey Reg = Registry.LocalMachine;
 
                     // Get Timeout value.
                     RegistryKey sqlTimeOut = Reg.OpenSubKey("Software\\FennoVik, Inc.\\Remote Backup\\Plugins\\SQL Server");
@@ -2182,7 +2190,7 @@ namespace Delete.UIControls
                             }
                             try
                             {
-                                RegistryKey regKey1 = RegistryKey.OpenRemoteBaseKey(RegistryHive.LocalMachine, "");
+                                RegistryKey regKey1 = Registry.LocalMachine;
                                 RegistryKey backupKey = regKey1.OpenSubKey("Software\\FennoVik, Inc.\\Remote Backup\\Plugins\\SQL Server");
                                 if (backupKey != null)
                                 {
@@ -2423,7 +2431,7 @@ namespace Delete.UIControls
             /// Get Plugin Details
             try
             {
-                RegistryKey regKey1 = RegistryKey.OpenRemoteBaseKey(RegistryHive.LocalMachine, "");
+                RegistryKey regKey1 = Registry.LocalMachine;
                 RegistryKey backupKey = regKey1.OpenSubKey("Software\\FennoVik, Inc.\\Remote Backup\\Plugins\\Exchange Server");
                 string strBit = backupKey.GetValue("64Bit").ToString();
                 if (strBit.ToLower() == "true")
@@ -2435,7 +2443,7 @@ namespace Delete.UIControls
 
             try
             {
-                RegistryKey regKey1 = RegistryKey.OpenRemoteBaseKey(RegistryHive.LocalMachine, "");
+                RegistryKey regKey1 = Registry.LocalMachine;
                 RegistryKey backupKey = regKey1.OpenSubKey("Software\\FennoVik, Inc.\\Remote Backup\\Plugins\\" + sPluginFolder);
                 sWriterId = backupKey.GetValue("WriterId", "").ToString();
                 sReaders = backupKey.GetValue("ExIncrComponent", "").ToString();
@@ -2507,7 +2515,7 @@ namespace Delete.UIControls
 
                 try
                 {
-                    RegistryKey regKey1 = RegistryKey.OpenRemoteBaseKey(RegistryHive.LocalMachine, "");
+                    RegistryKey regKey1 = Registry.LocalMachine;
                     RegistryKey backupKey = regKey1.OpenSubKey("Software\\FennoVik, Inc.\\Remote Backup\\Plugins\\Exchange Server(VSS)");
                     // If the key is missing under the native view, it is looked up under
                     // Wow6432Node.
@@ -2638,7 +2646,7 @@ namespace Delete.UIControls
         {
             if (strType == "Local Machine")
             {
-                cachKey = RegistryKey.OpenRemoteBaseKey(RegistryHive.LocalMachine, "");
+                cachKey = Registry.LocalMachine;
             }
 
             regKey = cachKey.OpenSubKey(strRegPath);

@@ -6,7 +6,6 @@ using System.Data.OleDb;
 using System.Data.SqlClient;
 using System.Threading;
 using Microsoft.VisualBasic;
-using ListControl;
 
 namespace Delete.UIControls
 {
@@ -24,7 +23,7 @@ namespace Delete.UIControls
 				// An empty machine name makes OpenRemoteBaseKey open the local HKLM hive. If the
 				// Settings key is missing, the null dereference below lands in the outer catch and
 				// the method returns false.
-				Microsoft.Win32.RegistryKey masterKey = Microsoft.Win32.RegistryKey.OpenRemoteBaseKey(Microsoft.Win32.RegistryHive.LocalMachine,"");
+				Microsoft.Win32.RegistryKey masterKey = Microsoft.Win32.Registry.LocalMachine;
 				Microsoft.Win32.RegistryKey rbSettingKey = masterKey.OpenSubKey("Software\\Quantum Tech, Inc.\\Remote Backup\\Settings");
 				try
 				{
@@ -65,7 +64,7 @@ namespace Delete.UIControls
 			string sFlag=null;
 			try
 			{
-				Microsoft.Win32.RegistryKey masterKey = Microsoft.Win32.RegistryKey.OpenRemoteBaseKey(Microsoft.Win32.RegistryHive.LocalMachine,"");
+				Microsoft.Win32.RegistryKey masterKey = Microsoft.Win32.Registry.LocalMachine;
 				Microsoft.Win32.RegistryKey rbSettingKey = masterKey.OpenSubKey("Software\\Quantum Tech, Inc.\\Remote Backup\\Settings");
 				try
 				{
@@ -94,7 +93,7 @@ namespace Delete.UIControls
 				// The switch is set before the registry is read, so it stays true whatever this
 				// method returns. The returned value is not stored here.
 				bSwitchDelete = true;
-				Microsoft.Win32.RegistryKey masterKey = Microsoft.Win32.RegistryKey.OpenRemoteBaseKey(Microsoft.Win32.RegistryHive.LocalMachine,"");
+				Microsoft.Win32.RegistryKey masterKey = Microsoft.Win32.Registry.LocalMachine;
 				Microsoft.Win32.RegistryKey rbSettingKey = masterKey.OpenSubKey("Software\\Quantum Tech, Inc.\\Remote Backup\\Settings");
 				try
 				{
@@ -143,7 +142,7 @@ namespace Delete.UIControls
 		{
 			try
 			{
-				Microsoft.Win32.RegistryKey masterKey = Microsoft.Win32.RegistryKey.OpenRemoteBaseKey(Microsoft.Win32.RegistryHive.LocalMachine, "");
+				Microsoft.Win32.RegistryKey masterKey = Microsoft.Win32.Registry.LocalMachine;
 				Microsoft.Win32.RegistryKey rbSettingKey = masterKey.OpenSubKey("Software\\Quantum Tech, Inc.\\Remote Backup\\Settings");
 				// Both the culture file and the language files live under the ClientDB folder
 				// taken from the registry.
@@ -197,7 +196,7 @@ namespace Delete.UIControls
 
 			try
 			{
-				Microsoft.Win32.RegistryKey masterKey = Microsoft.Win32.RegistryKey.OpenRemoteBaseKey(Microsoft.Win32.RegistryHive.LocalMachine, "");
+				Microsoft.Win32.RegistryKey masterKey = Microsoft.Win32.Registry.LocalMachine;
 				Microsoft.Win32.RegistryKey rbSettingKey = masterKey.OpenSubKey("Software\\Quantum Tech, Inc.\\Remote Backup\\Settings");
 				string dbPath = rbSettingKey.GetValue("ClientDB").ToString();
 				string strFile = null;
@@ -487,7 +486,7 @@ namespace Delete.UIControls
 		{
 			try
 			{
-				Microsoft.Win32.RegistryKey masterKey = Microsoft.Win32.RegistryKey.OpenRemoteBaseKey(Microsoft.Win32.RegistryHive.LocalMachine, "");
+				Microsoft.Win32.RegistryKey masterKey = Microsoft.Win32.Registry.LocalMachine;
 				Microsoft.Win32.RegistryKey rbPluginKey = masterKey.OpenSubKey("Software\\Quantum Tech, Inc.\\Remote Backup\\Plugins\\Exchange Server");
 				string sE2010 = rbPluginKey.GetValue("exch2010").ToString();
 				// Any non-empty exch2010 value counts as 2010. A missing key or value returns
@@ -536,7 +535,7 @@ namespace Delete.UIControls
 					#region GET EXCH PLUGIN
 					try
 					{
-						Microsoft.Win32.RegistryKey masterKey = Microsoft.Win32.RegistryKey.OpenRemoteBaseKey(Microsoft.Win32.RegistryHive.LocalMachine, "");
+						Microsoft.Win32.RegistryKey masterKey = Microsoft.Win32.Registry.LocalMachine;
 						Microsoft.Win32.RegistryKey rbPluginKey = masterKey.OpenSubKey("Software\\Quantum Tech, Inc.\\Remote Backup\\Plugins\\Exchange Server");
 						string sIs2003 = rbPluginKey.GetValue("64Bit").ToString();
 						// A case-insensitive "true" under the 64Bit value selects the 2007 client,
@@ -625,7 +624,7 @@ namespace Delete.UIControls
 				{
 					#region EXCHANGE INFORMATION AND SESSION
 					//LOADS Exchange Session DLL (This is already set in Exchange tab.
-					Microsoft.Win32.RegistryKey masterKey = Microsoft.Win32.RegistryKey.OpenRemoteBaseKey(Microsoft.Win32.RegistryHive.LocalMachine, "");
+					Microsoft.Win32.RegistryKey masterKey = Microsoft.Win32.Registry.LocalMachine;
 					Microsoft.Win32.RegistryKey rbPluginKey = masterKey.OpenSubKey("Software\\Quantum Tech, Inc.\\Remote Backup\\Plugins\\Exchange Server");
 					try
 					{

@@ -5,15 +5,7 @@ using System.Windows.Forms;
 using System.IO;
 using System.Threading;
 using Microsoft.VisualBasic;
-using Dart.PowerTCP.Ftp;
-using Xceed;
-using Xceed.Zip;
-using Interop.DartFtp;
-using DESBytes;
-using Exch2010Utils;
 using Microsoft.Win32;
-using Interop.SQLBackupAgent;
-using System.Security.Cryptography.X509Certificates;
 
 namespace Delete.UIControls
 {
@@ -64,7 +56,7 @@ namespace Delete.UIControls
             // the settings key is missing, regKey is null and the try blocks below fall back to
             // their defaults.
             Microsoft.Win32.RegistryKey reg =
-                      Microsoft.Win32.RegistryKey.OpenRemoteBaseKey(Microsoft.Win32.RegistryHive.LocalMachine, "");
+                      Microsoft.Win32.Registry.LocalMachine;
             Microsoft.Win32.RegistryKey regKey = reg.OpenSubKey("Software\\Quantum Tech, Inc.\\Remote Backup\\Settings");
             string logFile = AppDomain.CurrentDomain.BaseDirectory;
             // This value is overwritten by RetryDownload, whose default is 5. If reading settings
@@ -272,7 +264,7 @@ namespace Delete.UIControls
             bSilentInterface = bSilent;
             LoadSwitchDeleteSettings();
             Microsoft.Win32.RegistryKey reg =
-                      Microsoft.Win32.RegistryKey.OpenRemoteBaseKey(Microsoft.Win32.RegistryHive.LocalMachine, "");
+                      Microsoft.Win32.Registry.LocalMachine;
             Microsoft.Win32.RegistryKey regKey = reg.OpenSubKey("Software\\Quantum Tech, Inc.\\Remote Backup\\Settings");
 
             string logFile = AppDomain.CurrentDomain.BaseDirectory;
@@ -819,7 +811,7 @@ namespace Delete.UIControls
                                         if (DialogResult.OK == fldrRestore.ShowDialog())
                                         {
                                             strRedirect = fldrRestore.SelectedPath;
-                                            reg = Microsoft.Win32.RegistryKey.OpenRemoteBaseKey(Microsoft.Win32.RegistryHive.LocalMachine, "");
+                                            reg = Microsoft.Win32.Registry.LocalMachine;
                                             regKs = reg.OpenSubKey("Software\\Quantum Tech, Inc.\\Remote Backup\\Settings");
                                             try
                                             {

@@ -117,7 +117,7 @@ namespace Delete.UIControls
 			try {
 				this.LoadSwitchDeleteSettings();
 				Microsoft.Win32.RegistryKey objRegEdit = default(Microsoft.Win32.RegistryKey);
-				objRegEdit = Microsoft.Win32.RegistryKey.OpenRemoteBaseKey(Microsoft.Win32.RegistryHive.LocalMachine, "");
+				objRegEdit = Microsoft.Win32.Registry.LocalMachine;
 				Microsoft.Win32.RegistryKey objSubKey = default(Microsoft.Win32.RegistryKey);
 				objSubKey = objRegEdit.OpenSubKey("Software\\FennoVik, Inc.\\Remote Backup\\Settings");
 				string sLogFolder = System.AppDomain.CurrentDomain.BaseDirectory;
@@ -192,9 +192,9 @@ namespace Delete.UIControls
 					if (strRedirect == "") {
 						string strRedirectOrigLocation = null;
 						if (this.bLoadCustom) {
-							strRedirectOrigLocation = this.GetIniFileString(this.langfile, "restore", "lblRedirect", "Restore to: Original Location");
+							strRedirectOrigLocation = GetIniFileString(this.langfile, "restore", "lblRedirect", "Restore to: Original Location");
 							this.lblRedirect.Text = strRedirectOrigLocation;
-							this.txtRedirectLocation.Text = this.GetIniFileString(this.langfile, "restore", "txtRedirectLocation", "Original Location");
+							this.txtRedirectLocation.Text = GetIniFileString(this.langfile, "restore", "txtRedirectLocation", "Original Location");
 						} else {
 							this.lblRedirect.Text = "Restore to: Original Location";
 							this.txtRedirectLocation.Text = "Original Location";
@@ -203,7 +203,7 @@ namespace Delete.UIControls
 						this.txtRedirectLocation.Text = strRedirect;
 						if (strRedirect.Length > 40) {
 							if (this.bLoadCustom) {
-								this.lblRedirect.Text = this.GetIniFileString(this.langfile, "restore", "RestoreTo", "Restore to: ") + strRedirect.Substring(0, 19) + "...";
+								this.lblRedirect.Text = GetIniFileString(this.langfile, "restore", "RestoreTo", "Restore to: ") + strRedirect.Substring(0, 19) + "...";
 								this.lblRedirect.ToolTipText = strRedirect;
 							} else {
 								this.lblRedirect.Text = "Restore to: " + strRedirect.Substring(0, 19) + "...";
@@ -211,7 +211,7 @@ namespace Delete.UIControls
 							}
 						} else {
 							if (this.bLoadCustom) {
-								this.lblRedirect.Text = this.GetIniFileString(this.langfile, "restore", "RestoreTo", "Restore to: ") + strRedirect;
+								this.lblRedirect.Text = GetIniFileString(this.langfile, "restore", "RestoreTo", "Restore to: ") + strRedirect;
 							} else {
 								this.lblRedirect.Text = "Restore to: " + strRedirect;
 							}
@@ -336,8 +336,8 @@ namespace Delete.UIControls
 						// No failsafe
 						if (this.bLoadCustom) {
 							if (bSwitchDelete) {
-								strMsg = this.GetIniFileString(this.langfile, "restore", "Msg0", "Failed to establish connection to the server, Error: ") + this.cRestoreList.FtpError + "\n";
-								strMsg += this.GetIniFileString(this.langfile, "restore", "Msg1", "Would you like to try the connection again? \n");
+								strMsg = GetIniFileString(this.langfile, "restore", "Msg0", "Failed to establish connection to the server, Error: ") + this.cRestoreList.FtpError + "\n";
+								strMsg += GetIniFileString(this.langfile, "restore", "Msg1", "Would you like to try the connection again? \n");
 							}
 						} else {
 							strMsg = "Failed to establish connection to the server, Error: " + this.cRestoreList.FtpError + "\n";
@@ -1058,7 +1058,7 @@ namespace Delete.UIControls
 
 		public bool hasActDir(string sServer)
 		{
-			return this.hasActiveDirectory(sServer);
+			return hasActiveDirectory(sServer);
 		}
 
 		#endregion

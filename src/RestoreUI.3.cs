@@ -44,7 +44,7 @@ namespace Delete.UIControls
                          // The setting is written with a blank machine name, which opens the local
                          // registry. Any failure to open the key or write the value is swallowed,
                          // so the folder applies to this session only.
-                         Microsoft.Win32.RegistryKey regBase = Microsoft.Win32.RegistryKey.OpenRemoteBaseKey(Microsoft.Win32.RegistryHive.LocalMachine, "");
+                         Microsoft.Win32.RegistryKey regBase = Microsoft.Win32.Registry.LocalMachine;
                          Microsoft.Win32.RegistryKey regSettings;
                          try
                          {
@@ -577,9 +577,9 @@ namespace Delete.UIControls
         /// </summary>
         protected virtual void OnRestoreLoaded(System.EventArgs e)
         {
-            if (d != null)
+            if (RestoreStarted != null)
             {
-                d(this, e);
+                RestoreStarted(this, e);
             }
         }
 
@@ -589,50 +589,50 @@ namespace Delete.UIControls
         /// </summary>
         protected virtual void OnRestoreStarted(System.EventArgs e)
         {
-            if (d != null)
+            if (RestoreStarted != null)
             {
-                d(this, e);
+                RestoreStarted(this, e);
 
             }
         }
 
         protected virtual void OnChecked(FileIDEventArgs e)
         {
-            if (a != null)
+            if (Checked != null)
             {
-                a(this, e);
+                Checked(this, e);
 
             }
         }
         protected virtual void OnFileRestoreFinished(FileIDEventArgs e)
         {
-            if (h != null)
+            if (FileRestoreFinished != null)
             {
-                h(this, e);
+                FileRestoreFinished(this, e);
             }
         }
 
         protected virtual void onSearchStarted(SelectInfoEventArgs e)
         {
-            if (b != null)
+            if (SearchStarted != null)
             {
-                b(this, e);
+                SearchStarted(this, e);
             }
         }
 
         protected virtual void OnCancelled(System.EventArgs e)
         {
-            if (f != null)
+            if (Cancelled != null)
             {
-                f(this, e);
+                Cancelled(this, e);
             }
         }
 
         protected virtual void OnFileInfoRequested(FileEventArgs e)
         {
-            if (g != null)
+            if (FileInfoRequested != null)
             {
-                g (this,e);
+                FileInfoRequested (this,e);
             }
         }
 

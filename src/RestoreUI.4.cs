@@ -3,8 +3,6 @@ using System.Collections;
 using System.Windows.Forms;
 using System.Runtime.Remoting;
 using Microsoft.Win32;
-using Quantum;
-using diCrSysAPINet;
 using GL = GlacialComponents.Controls;
 
 namespace Delete.UIControls
@@ -759,10 +757,10 @@ namespace Delete.UIControls
 
 		protected void OnRestoreFinished()
 		{
-			if (i != null)
+			if (RestoreFinished != null)
 			{
 				eTemp = new System.EventArgs();
-				i(this, eTemp);
+				RestoreFinished(this, eTemp);
 			}
 		}
 

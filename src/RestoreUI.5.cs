@@ -6,14 +6,7 @@ using System.Windows.Forms;
 using System.IO;
 using System.Threading;
 using Microsoft.Win32;
-using VssLibrary;
-using GlacialComponents.Controls.GlacialList;
 using Delete;
-using RBIO = Delete.Backup_IO_Class;
-using RBSQL = SQLBackupAgent.Backups;
-using ADODB;
-using RBCommon;
-using RBCipher = Delete.Cryptography;
 using DIO = System.IO;
 
 namespace Delete.UIControls
@@ -51,7 +44,7 @@ namespace Delete.UIControls
             if (cRestoreList.ExchRestoreCount() > 0)
             {
                 // An empty machine name opens the local machine's HKLM hive.
-                RegistryKey key = RegistryKey.OpenRemoteBaseKey(RegistryHive.LocalMachine, "");
+                RegistryKey key = Registry.LocalMachine;
                 RegistryKey Exchangekey = key.OpenSubKey("Software\\FennoVik, Inc.\\Remote Backup\\Plugins\\Exchange Server");
 
                 // Every value in this block is read inside one try. If any value is missing,
@@ -476,7 +469,7 @@ namespace Delete.UIControls
             deleteExchItems.Add(" ");
             if (cRestoreList.ExchRestoreCount() > 0)
             {
-                RegistryKey key = RegistryKey.OpenRemoteBaseKey(RegistryHive.LocalMachine, "");
+                RegistryKey key = Registry.LocalMachine;
                 RegistryKey Exchangekey = key.OpenSubKey("Software\\FennoVik, Inc.\\Remote Backup\\Plugins\\Exchange Server");
 
                 // As in the other overload, a missing registry value skips the reads after it and

@@ -7,15 +7,11 @@ using System.Data.OleDb;
 using System.Data.Common;
 using System.Data.SqlClient;
 using System.Windows.Forms;
-using MSSQLBackupAgent;
 using Microsoft.Win32;
-using RBSecurity;
 using Ionic.Zip;
 using Microsoft.VisualBasic;
 using System.Collections;
-using vbBizLogic;
 using Microsoft.VisualBasic.Logging;
-using RemoteExchClient;
 
 namespace Delete.UIControls
 {
@@ -46,7 +42,7 @@ namespace Delete.UIControls
             if (cRestoreList.ExchRestoreCount() > 0)
             {
 
-                RegistryKey colRegKey_LM = RegistryKey.OpenRemoteBaseKey(RegistryHive.LocalMachine, "");
+                RegistryKey colRegKey_LM = Registry.LocalMachine;
                 RegistryKey objRegKey_Excg = colRegKey_LM.OpenSubKey("Software\\FennoVik, Inc.\\Remote Backup\\Plugins\\Exchange Server");
 
                 // Any missing registry value throws on ToString and lands in the empty catch.
@@ -420,11 +416,9 @@ namespace Delete.UIControls
 
         public delegate void UpdateStatus(string strMessage);
 
-        public delegate void FileFinishRestore(long lngFileID);
 
         public delegate void IdleDelegate();
 
-        public delegate void DelSearchFinished();
 
         public delegate void UpdateFileInfo(cRestore cRest);
 

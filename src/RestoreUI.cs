@@ -1,30 +1,10 @@
 using System;
-using System.Data.Odbc;
 using System.Windows.Forms;
-using System.Xml.XPath;
 using Microsoft.Win32;
-using System.Data.Sql;
 using System.Data.OleDb;
 using System.Data.SqlClient;
-using System.Security.Principal;
-using System.Net.NetworkInformation;
 
-using Xceed;
-using Xceed.Zip;
-using Xceed.FileSystem;
-using Dart.PowerTCP.Ftp;
-using Dart.PowerTCP.Sockets;
-using GlacialComponents.Controls;
-using RBSysLibNet;
-using Microsoft.VisualBasic.CompilerServices;
-using System.Net.Security;
-using System.Security.Cryptography.X509Certificates;
 
-using Interop.SQLBackupAgent;
-using VssLibrary;
-using RBExch2010;
-using ADODB;
-using Interop.DESBytes;
 
 namespace Delete.UIControls
 {
@@ -113,14 +93,14 @@ namespace Delete.UIControls
         /// The no-op targets are static and empty, so they hold no reference to any instance and do
         /// nothing when raised alongside real subscribers.
         /// </summary>
-        private static void OnNullCheckEvent(object sender, CheckEventArgs e) {}
-        private static void OnNullSearchEvent(object sender, SearchEventArgs e){}
-        private static void OnNullRestoreEvent(object sender, RestoreEventArgs e){}
+        private static void OnNullCheckEvent(object sender, FileIDEventArgs e) {}
+        private static void OnNullSearchEvent(object sender, SelectInfoEventArgs e){}
+        private static void OnNullRestoreEvent(object sender, EventArgs e){}
 
         private static void OnNullCancelEvent(object sender, EventArgs e) {}
-        private static void OnNullFileInfoEvent(object sender, FileInfoEventArgs e) {}
-        private static void OnNullFileRestoreDoneEvent(object sender, FileRestoreDoneEventArgs e) { }
-        private static void OnNullRestoreDoneEvent(object sender, RestoreDoneEventArgs e) { }
+        private static void OnNullFileInfoEvent(object sender, FileEventArgs e) {}
+        private static void OnNullFileRestoreDoneEvent(object sender, FileIDEventArgs e) { }
+        private static void OnNullRestoreDoneEvent(object sender, EventArgs e) { }
         #endregion
         /// <summary>
         /// Set while the control fills its lists, so change handlers can skip work triggered by
@@ -142,7 +122,7 @@ namespace Delete.UIControls
         private string langfile = string.Empty;
 
         private bool bExchRestoreinProgress;
-        private SelectInfoEventArgs cSelect = new SelectInfoEventArgs();
+        private SelectInfoEventArgs cSelect;
         
         bool sVM;
         bool sHV;

@@ -738,7 +738,7 @@ namespace Delete.UIControls
        /// </summary>
        public void LoadRegValues()
         {
-            RegistryKey SoftwareKey = RegistryKey.OpenRemoteBaseKey(RegistryHive.LocalMachine, "");
+            RegistryKey SoftwareKey = Registry.LocalMachine;
             RegistryKey QTIKey = SoftwareKey.OpenSubKey("Software\\Quantum Tech, Inc.\\Remote Backup\\Settings");
 
             if (QTIKey.SubKeyCount > 0)
@@ -888,7 +888,7 @@ namespace Delete.UIControls
 
             try
             {
-                RegistryKey SoftwareKey = RegistryKey.OpenRemoteBaseKey(RegistryHive.LocalMachine, "");
+                RegistryKey SoftwareKey = Registry.LocalMachine;
                 RegistryKey QTIKey = SoftwareKey.OpenSubKey("Software\\Quantum Tech, Inc.\\Remote Backup\\Settings");
                 strFileLocPath = QTIKey.GetValue("ClientDB").ToString();
                 strtokenKey = System.IO.Path.Combine(strFileLocPath, "BackupSetUp.ini");
@@ -1044,7 +1044,7 @@ namespace Delete.UIControls
                             sPass = sPassword;
                         }
                         if (gbForcePassive)
-                            this.ftp.Passive = true;
+                            this.ftpClient.Passive = true;
 
                         Login(strURL, intPort, sUser, sPass);
                     }
@@ -1064,7 +1064,7 @@ namespace Delete.UIControls
                     }
 
                     if (gbForcePassive)
-                        this.ftp.Passive = true;
+                        this.ftpClient.Passive = true;
 
                     ftpClient.Close();
                     Login(strURL, intPort, sUser, sPass);
@@ -3054,7 +3054,7 @@ namespace Delete.UIControls
         /// Appends the whole returned stream to the file named in the event state. bData must
         /// already be large enough to hold the stream.
         /// </summary>
-        private void ftpClient_EndGet(object sender, FileEventArgs e)
+        private void ftpClient_EndGet(object sender, Dart.PowerTCP.Ftp.FileEventArgs e)
         {
             if (e.Exception == null)
             {
