@@ -425,6 +425,8 @@ namespace Delete.UIControls
 			string strBaseQuery = string.Empty;
 			// The right join keeps catalog rows that have no long path. OrigName then falls back
 			// to Filename. Only rows flagged Delete = -1, Access's True, are selected.
+			if (string.IsNullOrEmpty(_ConnString))
+				InitiateConnection();
 			strBaseQuery = "SELECT [Catalog].ID, [Catalog].DateStamp, [Catalog].SetNameID, [Catalog].Extension, [Catalog].File, " +
 				"[Catalog].Restore, [Catalog].Status, [Catalog].Attributes, [Catalog].Filename, " +
 				"[Catalog].StoreMethod, [Catalog].StoreName, [Catalog].LongPathID, [Catalog].OrigSize, [Catalog].PrepSize, [Catalog].TrfResult, " +

@@ -262,7 +262,7 @@ namespace Delete.UIControls
             {
             }
             bSilentInterface = bSilent;
-            LoadSwitchDeleteSettings();
+            bSwitchDelete = GetSwitchDeleteStatus("SwitchDelete");
             Microsoft.Win32.RegistryKey reg =
                       Microsoft.Win32.Registry.LocalMachine;
             Microsoft.Win32.RegistryKey regKey = reg.OpenSubKey("Software\\Quantum Tech, Inc.\\Remote Backup\\Settings");
@@ -591,9 +591,9 @@ namespace Delete.UIControls
             // to be skipped.
             UpdateAllItems();
 
-            // The post-delete cleanup starts when the selected and deleted markers match. Both
-            // begin empty and are reset to empty below, so empty markers also match.
-            if (colRestore.sFileSelected == colRestore.bFileDeleted)
+            // The post-delete cleanup starts once the run is complete, when the completion block
+            // above has stopped the timer, whatever the outcome of the files.
+            if (!tmrRestore.Enabled)
             {
 
                 // sComp makes the queued cleanup queries run only once per completed delete.

@@ -301,9 +301,9 @@ namespace Delete.UIControls
 					string sFailSafeURL = null;
 					sFailSafeURL = CurrentServer(true);
 
-					// Excluding No such user error.
+					// A refused login (reply 530) is not retried.
 
-					if (this.cRestoreList.FtpError.Substring(0, 3) == "530") {
+					if (this.cRestoreList.FtpError.Contains("Response: 530")) {
 						if (bPrompt) {
 							System.Windows.Forms.MessageBox.Show(this.cRestoreList.FtpError, "Connection Failed");
 						} else {
@@ -349,6 +349,7 @@ namespace Delete.UIControls
 							}
 						} else {
 							this.AddStatus(this.cRestoreList.FtpError);
+							break;
 						}
 					}
 				}
@@ -595,7 +596,7 @@ namespace Delete.UIControls
 							if (intNodeIconType > 6 && intNodeIconType < 12) {
 								tnParent.Tag = ColRest;
 							} else {
-								tnParent.Tag = strRootAbsPath;
+								tnParent.Tag = cRestHolder;
 							}
 						}
 					}

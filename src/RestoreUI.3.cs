@@ -645,6 +645,8 @@ namespace Delete.UIControls
         {
             bool bDone = false;
             EventArgs aEventArgs = new System.EventArgs();
+            // As in tmrRestore_Tick, the list works in the control's delete/restore mode.
+            cRestoreList.bSwitchDelete = bSwitchDelete;
             try
             {
                 while (bDone == false)
@@ -741,13 +743,13 @@ namespace Delete.UIControls
                             // Extraction lags behind download while the number of extracted plus
                             // failed items is below the number downloaded. For example, with 5
                             // downloaded and 3 extracted, one more extraction starts on this pass.
-                            // In delete mode no extraction runs.
+                            // In delete mode StartRestore only counts the deleted file as done.
                             if (cRestoreList.RestoreDoneCount + cRestoreList.RestoreErrorCount < cRestoreList.DownloadDoneCount)
                             {
 
                                 try
                                 {
-                                	if (!Manager.bBlockingDecryption && !bSwitchDelete)
+                                	if (!Manager.bBlockingDecryption)
                                 	{
                                 	 	cRestoreList.IncrementExtractCount();
                                     	StartRestore();

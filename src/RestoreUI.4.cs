@@ -823,9 +823,11 @@ namespace Delete.UIControls
 				cApMan.CRestoreClass = cRetRest;
 				cApMan.DestPath = strRedirect;
 				// The Manager built above is only configured here. Its work is not started by this
-				// method.
+				// method. A deleted file has nothing to extract, so in delete mode it is done here.
 				cRetRest.Status = 4;
 				cRetRest.ExtractinProgress = true;
+				if (bSwitchDelete)
+					cRestoreList.IncrementRestoreCount();
 				UpdateProgressItem(cRetRest);
 			}
 		}
