@@ -2,8 +2,8 @@
  * GetPrivateProfileStringW and WritePrivateProfileStringW, which Mono does not have. Strings are
  * UTF-16 as on Windows. A file starting with the UTF-16LE byte order mark is read and written as
  * UTF-16LE, any other file as 8-bit text (Latin-1). Section and key names match case-insensitively,
- * and blanks around keys and values are dropped. A Mono dllmap in Delete.UIControls.dll.config
- * maps KERNEL32.DLL to this library. */
+ * blanks around keys and values are dropped, and backslashes in the file's path are separators.
+ * A Mono dllmap in Delete.UIControls.dll.config maps KERNEL32.DLL to this library. */
 #include <stdint.h>
 #include <stdio.h>
 #include <stdlib.h>
@@ -29,7 +29,8 @@ static char *path8(const wchar *p)
     char *s = malloc(n * 3 + 1), *o = s;
     for (i = 0; i < n; i++) {
         unsigned c = p[i];
-        if (c < 0x80) *o++ = c;
+        if (c == '\\') *o++ = '/';
+        else if (c < 0x80) *o++ = c;
         else if (c < 0x800) { *o++ = 0xC0 | c >> 6; *o++ = 0x80 | (c & 63); }
         else { *o++ = 0xE0 | c >> 12; *o++ = 0x80 | ((c >> 6) & 63); *o++ = 0x80 | (c & 63); }
     }
