@@ -873,8 +873,9 @@ namespace Delete.UIControls
 				bRestoreFinished = false;
 			}
 			// Closing the loading dialog here is what releases the modal ShowDialog in
-			// SearchFiles.
-			fLoading.Hide();
+			// SearchFiles. It is closed through its dialog result: hiding it would leave the
+			// screen disabled under Mono.
+			fLoading.DialogResult = DialogResult.OK;
 		}
 
 		public void setBackupSet(string sSetName)

@@ -24,3 +24,36 @@ public class ScreenTests
         }
     }
 }
+
+public class SearchTests
+{
+    [Fact]
+    public void SearchFillsTreeAndClosesLoadingBox()
+    {
+        using (Client client = new Client())
+        {
+            client.AddFile(1, @"C:\Docs\a.txt", true);
+            client.AddFile(2, @"C:\Docs\Sub\b.txt", true);
+            client.Sql("INSERT INTO [Catalog] (ID, DateStamp, SetNameID, Filename, StoreName, SubFolder, BackupLocation) VALUES (3, '2026-12-02', 2, 'C:\\Other\\c.txt', 's3', 'weekly', '1000')");
+            RestoreUI ui = client.Show();
+            Client.Click(ui, "btnSearch");
+            TreeView tree = Client.Get<TreeView>(ui, "tvwSelection");
+            TreeNode root = tree.Nodes[0];
+            Assert.Equal("C:", root.Text);
+            Assert.Equal(new[] { "Docs", "Other" }, new[] { root.Nodes[0].Text, root.Nodes[1].Text });
+            TreeNode docs = root.Nodes[0];
+            Assert.Equal(new[] { "Sub", "a.txt" }, new[] { docs.Nodes[0].Text, docs.Nodes[1].Text });
+            Assert.Equal(new[] { 1, 12 }, new[] { docs.ImageIndex, docs.Nodes[1].ImageIndex });
+            Assert.Equal("b.txt", docs.Nodes[0].Nodes[0].Text);
+            Assert.False(Client.Get<Form>(ui, "fLoading").Visible);
+            Assert.True(Client.Get<Button>(ui, "btnRestore").Enabled);
+
+            // The filters reach the host: one set only.
+            ui.setBackupSet("Weekly");
+            Client.Click(ui, "btnSearch");
+            Assert.Equal("c.txt", tree.Nodes[0].Nodes[0].Nodes[0].Text);
+            Assert.Single(tree.Nodes[0].Nodes);
+            Assert.Equal("Weekly", Client.Get<Label>(ui, "lblParentNode").Text);
+        }
+    }
+}
