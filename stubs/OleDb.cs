@@ -1,8 +1,9 @@
 // Stand-in for System.Data.OleDb with the Jet (Access) provider, which Mono does not implement.
 // The members the control calls hand on to SQLite through Mono.Data.Sqlite: the file named by
 // "Data Source" in the connection string is an SQLite database. Access's IsNull(x) is registered
-// as a function, and a column named Delete after a table name is quoted, so the control's Access
-// SQL runs as written. Compiled into the library, where these types take precedence.
+// as a function, and it and a column named Delete after a table name (both keywords to SQLite)
+// are quoted, so the control's Access SQL runs as written. Compiled into the library, where these
+// types take precedence.
 using System.Data;
 using System.Text.RegularExpressions;
 using Mono.Data.Sqlite;
@@ -56,7 +57,8 @@ namespace System.Data.OleDb
 
         internal SqliteCommand Prepared()
         {
-            inner.CommandText = Regex.Replace(CommandText, @"\.Delete\b", ".[Delete]", RegexOptions.IgnoreCase);
+            // Jet takes these two names where SQLite reads keywords: quoted, they are names again.
+            inner.CommandText = Regex.Replace(CommandText, @"(?<=\.)Delete\b|\bIsNull(?=\s*\()", "[$0]", RegexOptions.IgnoreCase);
             return inner;
         }
 

@@ -57,3 +57,72 @@ public class SearchTests
         }
     }
 }
+
+public class SelectionTests
+{
+    [Fact]
+    public void CheckingFoldersAndFilesSelectsThemAndMarksTheCatalogue()
+    {
+        using (Client client = new Client())
+        {
+            client.AddFile(1, @"C:\Docs\a.txt", true);
+            client.AddFile(2, @"C:\Docs\Sub\b.txt", true);
+            RestoreUI ui = client.Show();
+            System.Collections.Generic.List<long> checkedIds = new System.Collections.Generic.List<long>();
+            ui.Checked += (s, e) => { if (e.Checked) checkedIds.Add(e.FileID); };
+            Client.Click(ui, "btnSearch");
+            TreeNode root = Client.Get<TreeView>(ui, "tvwSelection").Nodes[0];
+            TreeNode docs = root.Nodes[0], sub = docs.Nodes[0], a = docs.Nodes[1];
+            Label files = Client.Get<Label>(ui, "lblFilesSelected"), bytes = Client.Get<Label>(ui, "lblBytesSelected");
+
+            docs.Checked = true;
+            Assert.True(sub.Checked && sub.Nodes[0].Checked && a.Checked && root.Checked);
+            Assert.Equal("2", files.Text);
+            Assert.Equal("2.00 KB", bytes.Text);
+            Assert.Equal(new long[] { 2, 1 }, checkedIds.ToArray());
+            Assert.Equal(2, client.Count("[Delete] = -1"));
+
+            a.Checked = false;
+            Assert.Equal("1", files.Text);
+            Assert.True(docs.Checked);
+            Assert.Equal(0, client.Count("ID = 1 AND [Delete] = -1"));
+
+            sub.Nodes[0].Checked = false;
+            Assert.Equal("0", files.Text);
+            Assert.False(docs.Checked || root.Checked);
+            Assert.Equal(0, client.Count("[Delete] = -1"));
+        }
+    }
+}
+
+public class LanguageTests
+{
+    private static void WriteLanguage(Client client, string culture)
+    {
+        string folder = Path.Combine(client.Folder, "Culture", culture);
+        Directory.CreateDirectory(folder);
+        File.WriteAllText(Path.Combine(folder, culture + ".ini"),
+            "[restore]\r\nbtnSearch=Wrong section\r\n[delete]\r\nbtnRestore = Dateien loeschen\r\nlblSearch=\"Dateiname:\"\r\n; lblDate is not translated\r\n");
+    }
+
+    [Fact]
+    public void CaptionsComeFromTheCultureFile()
+    {
+        using (Client client = new Client("Culture", "de"))
+        {
+            WriteLanguage(client, "de");
+            RestoreUI ui = client.Show();
+            Assert.Equal("Dateien loeschen", Client.Get<Button>(ui, "btnRestore").Text);
+            Assert.Equal("Dateiname:", Client.Get<Label>(ui, "lblSearch").Text);
+            Assert.Equal("Date Search:", Client.Get<Label>(ui, "lblDate").Text);
+            Assert.Equal("Search", Client.Get<Button>(ui, "btnSearch").Text);
+        }
+        using (Client client = new Client("Culture", "English US"))
+        {
+            WriteLanguage(client, "English US");
+            RestoreUI ui = client.Show();
+            Assert.Equal("Start Delete", Client.Get<Button>(ui, "btnRestore").Text);
+            Assert.Equal("All or part of filename:", Client.Get<Label>(ui, "lblSearch").Text);
+        }
+    }
+}

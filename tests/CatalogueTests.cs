@@ -1,0 +1,38 @@
+using System.Data;
+using Delete.UIControls;
+using Xunit;
+
+public class CatalogueTests
+{
+    [Fact]
+    public void DeleteQueryListsMarkedRowsWithSetNameAndLongPath()
+    {
+        using (Client client = new Client())
+        {
+            client.AddFile(1, @"C:\Docs\a.txt", false, ", [Delete]", ", -1");
+            client.AddFile(2, @"C:\Docs\b.txt", false, ", [Delete], LongPathID", ", -1, 7");
+            client.AddFile(3, @"C:\Docs\c.txt", false);
+            client.Sql("INSERT INTO LongPaths (PathID, LongPath) VALUES (7, 'C:\\A very long\\path\\b.txt')");
+            RestoreUI ui = new RestoreUI();
+            DataTable rows = ui.DeleteQuery().Tables[0];
+            Assert.Equal(2, rows.Rows.Count);
+            Assert.Equal(@"C:\Docs\a.txt", rows.Select("ID = 1")[0]["OrigName"]);
+            Assert.Equal(@"C:\A very long\path\b.txt", rows.Select("ID = 2")[0]["OrigName"]);
+            Assert.Equal("Daily", rows.Select("ID = 2")[0]["SetName"]);
+        }
+    }
+
+    [Fact]
+    public void ClearSearchResetsTheMarks()
+    {
+        using (Client client = new Client())
+        {
+            client.AddFile(1, @"C:\Docs\a.txt", false, ", [Delete]", ", -1");
+            client.AddFile(2, @"C:\Docs\b.txt", false, ", [Delete]", ", 1");
+            RestoreUI ui = client.Show();
+            Client.Click(ui, "btnAdd");
+            Assert.Equal(0, client.Count("[Delete] <> 0"));
+            Assert.Empty(ui.DeleteQuery().Tables[0].Rows);
+        }
+    }
+}
