@@ -277,6 +277,13 @@ namespace Delete.UIControls
                 Manager.LogLevel = Convert.ToInt32(regKey.GetValue("LogLevel"));
                 intDownloadRetryCount = Convert.ToInt32(regKey.GetValue("RetryDownload", 5));
                 strRedirect = regKey.GetValue("RestoreFolder").ToString();
+                // The catalogue is found from the same settings as in the designer constructor.
+                Manager.DBPath = Path.Combine(regKey.GetValue("ClientDB").ToString(), "backup.mdb");
+                Manager.DBType = Convert.ToInt32(regKey.GetValue("DBType"));
+                Manager.DBName = Convert.ToString(regKey.GetValue("DBName"));
+                Manager.DBServer = Convert.ToString(regKey.GetValue("DBServer"));
+                Manager.DBUser = Convert.ToString(regKey.GetValue("DBUser"));
+                Manager.DBPass = Convert.ToString(regKey.GetValue("DBPass"));
             }
             catch (Exception )
             { 

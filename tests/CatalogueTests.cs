@@ -1,4 +1,5 @@
 using System.Data;
+using System.Windows.Forms;
 using Delete.UIControls;
 using Xunit;
 
@@ -27,10 +28,16 @@ public class CatalogueTests
     {
         using (Client client = new Client())
         {
-            client.AddFile(1, @"C:\Docs\a.txt", false, ", [Delete]", ", -1");
+            client.AddFile(1, @"C:\Docs\a.txt", false);
             client.AddFile(2, @"C:\Docs\b.txt", false, ", [Delete]", ", 1");
             RestoreUI ui = client.Show();
+            Client.Click(ui, "btnSearch");
+            TreeView tree = Client.Get<TreeView>(ui, "tvwSelection");
+            tree.Nodes[0].Checked = true;
+            Assert.Equal(2, client.Count("[Delete] = -1"));
             Client.Click(ui, "btnAdd");
+            Assert.Empty(tree.Nodes);
+            Assert.Equal("", Client.Get<Label>(ui, "lblFilesSelected").Text);
             Assert.Equal(0, client.Count("[Delete] <> 0"));
             Assert.Empty(ui.DeleteQuery().Tables[0].Rows);
         }

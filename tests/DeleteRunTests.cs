@@ -1,0 +1,124 @@
+using System.Collections.Generic;
+using System.IO;
+using System.Windows.Forms;
+using Delete.UIControls;
+using GlacialComponents.Controls;
+using Xunit;
+
+public class DeleteRunTests
+{
+    private static string Status(RestoreUI ui) { return Client.Get<StatusStrip>(ui, "statusStrip1").Items[0].Text; }
+
+    /// <summary>Searches, checks everything and answers Yes to Start Delete.</summary>
+    private static RestoreUI Start(Client client, List<string> events)
+    {
+        client.StartServer();
+        RestoreUI ui = client.Show();
+        client.Connect(ui);
+        ui.RestoreStarted += (s, e) => events.Add("started");
+        ui.FileRestoreFinished += (s, e) => { if (!events.Contains("file " + e.FileID)) events.Add("file " + e.FileID); };
+        ui.RestoreFinished += (s, e) => events.Add("finished");
+        Client.Click(ui, "btnSearch");
+        Client.Get<TreeView>(ui, "tvwSelection").Nodes[0].Checked = true;
+        Assert.Equal("Do you want to Delete?", Client.Answer(DialogResult.Yes, () => Client.Click(ui, "btnRestore")));
+        return ui;
+    }
+
+    private static void Finish(RestoreUI ui)
+    {
+        Client.Pump(() => Client.Get<Button>(ui, "btnSearch").Enabled);
+        Assert.Equal("Start Delete", Client.Get<Button>(ui, "btnRestore").Text);
+        Assert.False(Client.Get<Timer>(ui, "tmrRestore").Enabled);
+    }
+
+    [Fact]
+    public void DeleteRunEndsInEachOutcome()
+    {
+        List<string> events = new List<string>();
+        using (Client client = new Client())
+        {
+            client.AddFile(1, @"C:\Docs\a.txt", true);
+            client.AddFile(2, @"C:\Docs\b.txt", true);
+            RestoreUI ui = Start(client, events);
+            Finish(ui);
+            Assert.Equal("Delete Completed.", Status(ui));
+            Assert.Equal(new[] { "started", "file 1", "file 2", "finished" }, events.ToArray());
+            Assert.False(File.Exists(client.ServerFile(1)) || File.Exists(client.ServerFile(2)));
+            Assert.Equal(0, client.Count("1 = 1"));
+            GLItem files = (GLItem)Client.Get<GlacialList>(ui, "RProgressGLList").Items[0];
+            Assert.Equal(new[] { "Files", "2", "2" }, new[] { files.Text, files.SubItems[1].Text, files.SubItems[2].Text });
+        }
+        using (Client client = new Client())
+        {
+            client.AddFile(1, @"C:\Docs\a.txt", true);
+            client.AddFile(2, @"C:\Docs\b.txt", false);
+            RestoreUI ui = Start(client, events);
+            Finish(ui);
+            Assert.Equal("Delete Completed With Errors.", Status(ui));
+            Assert.False(File.Exists(client.ServerFile(1)));
+            Assert.Equal(1, client.Count("ID = 2"));
+            Assert.Equal(0, client.Count("ID = 1"));
+            GLItem error = (GLItem)Client.Get<GlacialList>(ui, "EProgressGLList").Items[0];
+            Assert.Equal("b.txt", error.Text);
+        }
+        using (Client client = new Client())
+        {
+            // A base file that a live patch still needs is kept.
+            client.AddFile(1, @"C:\Docs\a.txt", true, ", Patch", ", 1");
+            client.AddFile(2, @"C:\Docs\a.txt", true, ", Patch, PatchName, FullPFolder", ", 2, 'a.patch', 'daily'");
+            client.Sql("UPDATE [Catalog] SET DateStamp = '2026-11-01' WHERE ID = 2");
+            RestoreUI ui = Start(client, events);
+            Finish(ui);
+            Assert.Equal("Delete completed with warning(s).", Status(ui));
+            Assert.True(File.Exists(client.ServerFile(1)));
+            Assert.Equal(2, client.Count("1 = 1"));
+        }
+    
+    }
+
+    [Fact]
+    public void CancelStopsTheRunAndClears()
+    {
+        using (Client client = new Client())
+        {
+            client.AddFile(1, @"C:\Docs\a.txt", true);
+            RestoreUI ui = Start(client, new List<string>());
+            Assert.Equal("Cancel", Client.Get<Button>(ui, "btnRestore").Text);
+            Client.Click(ui, "btnRestore");
+            Assert.Equal("operation cancelled by  the user.", Status(ui));
+            Assert.Equal("Start Delete", Client.Get<Button>(ui, "btnRestore").Text);
+            Assert.Empty(Client.Get<TreeView>(ui, "tvwSelection").Nodes);
+            Client.Pump(() => Client.Get<Button>(ui, "btnSearch").Enabled);
+            Assert.True(File.Exists(client.ServerFile(1)));
+            Assert.Equal(1, client.Count("ID = 1"));
+        }
+    }
+
+    [Fact]
+    public void SilentRunDeletesTheListedFiles()
+    {
+        using (Client client = new Client())
+        {
+            client.AddFile(1, @"C:\Docs\a.txt", true);
+            client.AddFile(2, @"C:\Docs\b.txt", false);
+            client.StartServer();
+            RestoreUI ui = new RestoreUI(true, client.Folder);
+            client.Connect(ui);
+            foreach (int id in new[] { 1, 2 })
+            {
+                cRestore entry = new cRestore(id, id == 1 ? @"C:\Docs\a.txt" : @"C:\Docs\b.txt", "txt", "daily", 1, System.DateTime.Now, "", "", 0, "store" + id, 0, "", "", 1024, 512, 0, "", false, "", "1000", 0);
+                entry.HasFullInformation = 1;
+                ui.AddItemToRestore(entry);
+            }
+            ui.Restore_Start();
+            Assert.False(File.Exists(client.ServerFile(1)));
+            Assert.Equal(0, client.Count("ID = 1"));
+            Assert.Equal(1, client.Count("ID = 2"));
+            string log = client.Log();
+            Assert.Contains("File deleted from server -/daily/store1", log);
+            Assert.Contains("File deleted - C:\\Docs\\a.txt", log);
+            Assert.DoesNotContain("File deleted - C:\\Docs\\b.txt", log);
+            Assert.Contains("Delete Completed With Errors.", log);
+        }
+    }
+}
