@@ -58,6 +58,42 @@ public class SearchTests
     }
 }
 
+public class DateSearchTests
+{
+    [Fact]
+    public void DateChoicesShowPickersAndFilterTheSearch()
+    {
+        using (Client client = new Client())
+        {
+            client.AddFile(1, @"C:\Docs\old.txt", true);
+            client.AddFile(2, @"C:\Docs\new.txt", true);
+            client.Sql("UPDATE [Catalog] SET DateStamp = '2026-12-10 09:00:00' WHERE ID = 2");
+            RestoreUI ui = client.Show();
+            ComboBox dates = Client.Get<ComboBox>(ui, "cmbDate");
+            DateTimePicker from = Client.Get<DateTimePicker>(ui, "dtpFrom"), to = Client.Get<DateTimePicker>(ui, "dtpTo");
+            dates.SelectedIndex = 4;
+            Assert.True(from.Visible && to.Visible && Client.Get<Label>(ui, "lblDtTo").Visible);
+            Assert.Equal("Date From:", Client.Get<Label>(ui, "lblDtFrom").Text);
+            dates.SelectedIndex = 2;
+            Assert.True(from.Visible && !to.Visible);
+            Assert.Equal("Date:", Client.Get<Label>(ui, "lblDtFrom").Text);
+
+            ui.FromDate(new System.DateTime(2026, 1, 1), true);
+            ui.ToDate(new System.DateTime(2026, 12, 31), false);
+            Assert.Equal(new System.DateTime(2026, 1, 1), from.MinDate);
+            Assert.Equal(new System.DateTime(2026, 12, 31), to.MaxDate);
+            from.Value = new System.DateTime(2026, 12, 5);
+            Client.Click(ui, "btnSearch");
+            TreeNode docs = Client.Get<TreeView>(ui, "tvwSelection").Nodes[0].Nodes[0];
+            Assert.Equal("old.txt", docs.Nodes[0].Text);
+            Assert.Single(docs.Nodes);
+
+            dates.SelectedIndex = 0;
+            Assert.False(from.Visible || to.Visible);
+        }
+    }
+}
+
 public class SelectionTests
 {
     [Fact]
