@@ -111,6 +111,7 @@ namespace Delete.UIControls
             // VersplitContainer
             // 
             this.VersplitContainer.Dock = System.Windows.Forms.DockStyle.Fill;
+            this.VersplitContainer.Size = new System.Drawing.Size(760, 360);
             this.VersplitContainer.Panel1.Controls.Add(this.tableLayoutLeft);
             this.VersplitContainer.Panel2.Controls.Add(this.tableLayoutRight);
             this.VersplitContainer.SplitterDistance = 300;
@@ -141,7 +142,7 @@ namespace Delete.UIControls
             // 
             this.tableLayoutLeftBottom.ColumnCount = 2;
             this.tableLayoutLeftBottom.Dock = System.Windows.Forms.DockStyle.Fill;
-            this.tableLayoutLeftBottom.ColumnStyles.Add(new System.Windows.Forms.ColumnStyle(System.Windows.Forms.SizeType.Absolute, 120F));
+            this.tableLayoutLeftBottom.ColumnStyles.Add(new System.Windows.Forms.ColumnStyle(System.Windows.Forms.SizeType.Absolute, 140F));
             this.tableLayoutLeftBottom.ColumnStyles.Add(new System.Windows.Forms.ColumnStyle(System.Windows.Forms.SizeType.Percent, 100F));
             this.tableLayoutLeftBottom.Controls.Add(this.lblSearch, 0, 0);
             this.tableLayoutLeftBottom.Controls.Add(this.txtSearchString, 1, 0);
@@ -159,6 +160,7 @@ namespace Delete.UIControls
             this.tableLayoutLeftBottom.Controls.Add(this.btnAdd, 0, 7);
             this.tableLayoutLeftBottom.Controls.Add(this.btnSearch, 1, 7);
             this.tableLayoutLeftBottom.Paint += new System.Windows.Forms.PaintEventHandler(this.tableLayoutLeftBottom_Paint);
+            this.lblSearch.AutoSize = true;
             this.lblSearch.Text = "All or part of filename:";
             this.lblbackupset.Text = "Backup Set:";
             this.lblBackupLocation.Text = "Backup Location:";
@@ -195,7 +197,7 @@ namespace Delete.UIControls
             this.tableLayoutRight.Controls.Add(this.tableLayoutRightBottom, 0, 2);
             this.tableLayoutRight.RowStyles.Add(new System.Windows.Forms.RowStyle(System.Windows.Forms.SizeType.Absolute, 26F));
             this.tableLayoutRight.RowStyles.Add(new System.Windows.Forms.RowStyle(System.Windows.Forms.SizeType.Percent, 100F));
-            this.tableLayoutRight.RowStyles.Add(new System.Windows.Forms.RowStyle(System.Windows.Forms.SizeType.Absolute, 120F));
+            this.tableLayoutRight.RowStyles.Add(new System.Windows.Forms.RowStyle(System.Windows.Forms.SizeType.Absolute, 150F));
             this.tableLayoutRight.Paint += new System.Windows.Forms.PaintEventHandler(this.tableLayoutRight_Paint);
             this.tableLayoutPanel1.ColumnCount = 2;
             this.tableLayoutPanel1.Dock = System.Windows.Forms.DockStyle.Fill;
@@ -223,20 +225,20 @@ namespace Delete.UIControls
             // 
             // tableLayoutRightBottom
             // 
-            this.tableLayoutRightBottom.ColumnCount = 4;
+            this.tableLayoutRightBottom.ColumnCount = 2;
             this.tableLayoutRightBottom.Dock = System.Windows.Forms.DockStyle.Fill;
             this.tableLayoutRightBottom.Controls.Add(this.lblDFilesSelected, 0, 0);
             this.tableLayoutRightBottom.Controls.Add(this.lblFilesSelected, 1, 0);
             this.tableLayoutRightBottom.Controls.Add(this.lblDBytesSelected, 0, 1);
             this.tableLayoutRightBottom.Controls.Add(this.lblBytesSelected, 1, 1);
-            this.tableLayoutRightBottom.Controls.Add(this.lblDBytesSelected2, 2, 1);
-            this.tableLayoutRightBottom.Controls.Add(this.lblBytesSelected2, 3, 1);
-            this.tableLayoutRightBottom.Controls.Add(this.label1, 0, 2);
-            this.tableLayoutRightBottom.Controls.Add(this.txtRedirectLocation, 1, 2);
-            this.tableLayoutRightBottom.Controls.Add(this.btnChange, 2, 2);
-            this.tableLayoutRightBottom.Controls.Add(this.btnList, 0, 3);
-            this.tableLayoutRightBottom.Controls.Add(this.btnApply, 1, 3);
-            this.tableLayoutRightBottom.Controls.Add(this.btnRestore, 2, 3);
+            this.tableLayoutRightBottom.Controls.Add(this.lblDBytesSelected2, 0, 2);
+            this.tableLayoutRightBottom.Controls.Add(this.lblBytesSelected2, 1, 2);
+            this.tableLayoutRightBottom.Controls.Add(this.label1, 0, 3);
+            this.tableLayoutRightBottom.Controls.Add(this.txtRedirectLocation, 1, 3);
+            this.tableLayoutRightBottom.Controls.Add(this.btnChange, 0, 4);
+            this.tableLayoutRightBottom.Controls.Add(this.btnApply, 1, 4);
+            this.tableLayoutRightBottom.Controls.Add(this.btnList, 0, 5);
+            this.tableLayoutRightBottom.Controls.Add(this.btnRestore, 1, 5);
             this.lblDFilesSelected.AutoSize = true;
             this.lblDFilesSelected.Text = "Files selected for Delete : ";
             this.lblFilesSelected.AutoSize = true;
