@@ -287,15 +287,6 @@ namespace Delete.UIControls
             this.tmrRestore.Interval = 100;
             this.tmrRestore.Tick += new System.EventHandler(this.tmrRestore_Tick);
             // 
-            // ftp1
-            // 
-            this.ftp1.ClientDataPort = "";
-            this.ftp1.Connection.DoEvents = false;
-            this.ftp1.Editor = this.ftp1;
-            this.ftp1.Password = "";
-            this.ftp1.Server = "";
-            this.ftp1.Username = "";
-            // 
             // RestoreUI
             // 
             this.Controls.Add(this.HorzsplitContainer);
