@@ -930,6 +930,11 @@ namespace Delete.UIControls
 
                                 }
                             }
+                            else
+                            {
+                                EnableControls(true);
+                                tvwSelection.Enabled = true;
+                            }
                         }
                     }
             }

@@ -741,10 +741,11 @@ namespace Delete.UIControls
 
 
                             // Extraction lags behind download while the number of extracted plus
-                            // failed items is below the number downloaded. For example, with 5
-                            // downloaded and 3 extracted, one more extraction starts on this pass.
+                            // failed items is below the number downloaded or failed, as in
+                            // tmrRestore_Tick. For example, with 5 downloaded and 3 extracted, one
+                            // more extraction starts on this pass.
                             // In delete mode StartRestore only counts the deleted file as done.
-                            if (cRestoreList.RestoreDoneCount + cRestoreList.RestoreErrorCount < cRestoreList.DownloadDoneCount)
+                            if (cRestoreList.RestoreDoneCount + cRestoreList.RestoreErrorCount < cRestoreList.DownloadDoneCount + cRestoreList.DownloadErrorCount)
                             {
 
                                 try

@@ -3285,7 +3285,7 @@ namespace Delete.UIControls
                     if (lngLongPathID > 0)
                     {
                         Delete_From_Longpath256(lngLongPathID);
-                        strDeleteQ = "DELETE FROM [Catalog] WHERE [LPathID] = " + lngLongPathID + "And ([Extension] = '" + SqlQuote(sExt) + "'  OR [SubFolder] = '" + SqlQuote(sSubFolder) + "')";
+                        strDeleteQ = "DELETE FROM [Catalog] WHERE [LPathID] = " + lngLongPathID + " And ([Extension] = '" + SqlQuote(sExt) + "'  OR [SubFolder] = '" + SqlQuote(sSubFolder) + "')";
                         Manager.WriteLog("Long Path QUERY -  " + strDeleteQ);
                         Manager.WriteLog("Long Path ID -  " + lngLongPathID.ToString());
                     }

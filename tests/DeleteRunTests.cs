@@ -101,12 +101,16 @@ public class DeleteRunTests
         {
             client.AddFile(1, @"C:\Docs\a.txt", true);
             client.AddFile(2, @"C:\Docs\b.txt", false);
+            // A name kept in LongPaths256 is matched by its long path ID.
+            client.AddFile(3, @"C:\Docs\long.txt", true, ", LPathID", ", 9");
+            client.Sql("INSERT INTO LongPaths256 (LPathID) VALUES (9)");
             client.StartServer();
             RestoreUI ui = new RestoreUI(true, client.Folder);
             client.Connect(ui);
-            foreach (int id in new[] { 1, 2 })
+            string[] names = { "", @"C:\Docs\a.txt", @"C:\Docs\b.txt", @"C:\Docs\long.txt" };
+            foreach (int id in new[] { 1, 2, 3 })
             {
-                cRestore entry = new cRestore(id, id == 1 ? @"C:\Docs\a.txt" : @"C:\Docs\b.txt", "txt", "daily", 1, System.DateTime.Now, "", "", 0, "store" + id, 0, "", "", 1024, 512, 0, "", false, "", "1000", 0);
+                cRestore entry = new cRestore(id, names[id], "txt", "daily", 1, System.DateTime.Now, "", "", 0, "store" + id, 0, "", "", 1024, 512, 0, "", false, "", "1000", id == 3 ? 9 : 0);
                 entry.HasFullInformation = 1;
                 ui.AddItemToRestore(entry);
             }
@@ -114,6 +118,9 @@ public class DeleteRunTests
             Assert.False(File.Exists(client.ServerFile(1)));
             Assert.Equal(0, client.Count("ID = 1"));
             Assert.Equal(1, client.Count("ID = 2"));
+            Assert.False(File.Exists(client.ServerFile(3)));
+            Assert.Equal(0, client.Count("ID = 3"));
+            Assert.Equal(0L, client.Sql("SELECT count(*) FROM LongPaths256"));
             string log = client.Log();
             Assert.Contains("File deleted from server -/daily/store1", log);
             Assert.Contains("File deleted - C:\\Docs\\a.txt", log);

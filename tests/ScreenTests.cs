@@ -23,6 +23,21 @@ public class ScreenTests
             Assert.Contains("Calling - DeleteUI()...", client.Log());
         }
     }
+
+    [Fact]
+    public void StartDeleteWithNothingCheckedGivesTheScreenBack()
+    {
+        using (Client client = new Client())
+        {
+            client.AddFile(1, @"C:\Docs\a.txt", true);
+            RestoreUI ui = client.Show();
+            Client.Click(ui, "btnSearch");
+            Assert.Equal("Do you want to Delete?", Client.Answer(DialogResult.Yes, () => Client.Click(ui, "btnRestore")));
+            Assert.True(Client.Get<Button>(ui, "btnSearch").Enabled && Client.Get<Button>(ui, "btnAdd").Enabled);
+            Assert.True(Client.Get<TreeView>(ui, "tvwSelection").Enabled);
+            Assert.Equal("Start Delete", Client.Get<Button>(ui, "btnRestore").Text);
+        }
+    }
 }
 
 public class SearchTests
