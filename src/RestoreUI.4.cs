@@ -41,10 +41,10 @@ namespace Delete.UIControls
 						if ((cRest.Status != 5) && (cRest.Status != 7)) {
 							aRemove.Add(cItem);
 						}
-						// This fires the file-finished event on every refresh for any row at
-						// status 4 or above. Each file is therefore reported again each time this
-						// runs.
-						if (cRest.Status >= 4) {
+						// A file that finished (status 4) is reported once; delstatus records
+						// that it was.
+						if (cRest.Status == 4 && cRest.delstatus != 4) {
+							cRest.delstatus = 4;
 							MarkFileRestored(cRest.RcdID);
 						}
 					}

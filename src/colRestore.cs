@@ -786,8 +786,7 @@ namespace Delete.UIControls
 
         /// <summary>
         /// Applies the registry FTP settings. The timeout is at least 30 seconds, converted to
-        /// milliseconds. A SOCKS5 proxy is described when Firewall is non-zero, but the object is
-        /// not assigned to the client here.
+        /// milliseconds. The client goes through a SOCKS5 proxy when Firewall is non-zero.
         /// </summary>
         public void SetFtpProperties()
         {
@@ -814,6 +813,7 @@ namespace Delete.UIControls
                 ftpProxy.Username = gstrFWLogin;
                 ftpProxy.Password = gstrFWPass;
             }
+            ftpClient.Proxy = ftpProxy;
         }
 
         public bool Disconnect()
@@ -1911,9 +1911,8 @@ namespace Delete.UIControls
         }
 
         /// <summary>
-        /// Processes only the base file of cCurrRestore. It uses its own retry counter, which
-        /// starts from 0 on each call, so the retry limit below is reached only if the caller
-        /// re-enters without resetting it.
+        /// Processes only the base file of cCurrRestore. Its retry counter starts from 0 on the
+        /// first fetch (status 1) and keeps counting on the retries (status 0).
         /// </summary>
         public void RestoreBaseFTP(object obj)
         {
@@ -1928,7 +1927,8 @@ namespace Delete.UIControls
             strBackpname = sStoreName + ".zqx";
             tmpfile = Manager.AppendBS(sPatchRefPath) + strBackpname;
             cCurrRestore.SubStatus = "Deleting base file from server";
-            cCurrRestore.DownloadRetryCount = 0;
+            if (cCurrRestore.Status == (int)Restore_Status.Restore_SubaFetching)
+                cCurrRestore.DownloadRetryCount = 0;
 
             if (bLocalBackup && System.IO.File.Exists(Path.Combine(Manager.AppendBS(sLocalBackupDir) + Manager.ReverseFS(cCurrRestore.bSubFolder), sStoreName)))
             {
@@ -2183,7 +2183,7 @@ namespace Delete.UIControls
             try
             {
                 ftpClient.FileType = Dart.PowerTCP.Ftp.FileType.Binary;
-                string bkstorename = Convert.ToString(Manager.AppendFS(sFTPDirectory, sSubFolder) + sHostFile);
+                string bkstorename = sHostFile.StartsWith("/") ? sHostFile : Convert.ToString(Manager.AppendFS(sFTPDirectory, sSubFolder) + sHostFile);
                 strBackupLoc = "";
                 strBackupLoc = cCurrRestore.strBackupLocation;
                 if (bSwitchDelete)
@@ -2318,7 +2318,7 @@ namespace Delete.UIControls
                     }
                     else if (sHostFile.StartsWith("/"))
                     {
-                        ftpFile = ftpClient.Get(Manager.AppendFS(sFTPDirectory, sSubFolder) + sHostFile, sDownload);
+                        ftpFile = ftpClient.Get(sHostFile, sDownload);
                     }
 
                     // Each location is touched only when both apply: Manager.BackupLocation
@@ -3031,7 +3031,7 @@ namespace Delete.UIControls
                 if (Reply.StartsWith("\r"))
                 {
                     mFTPReplyCode = Reply.Substring(3, 3);
-                    mFTPReplyString = Reply.Substring(3, Reply.Length - 2);
+                    mFTPReplyString = Reply.Substring(3, Reply.Length - 3);
                 }
                 else
                 {
@@ -3152,8 +3152,8 @@ namespace Delete.UIControls
         #endregion
         #region Get StoreName from backup DB
         /// <summary>
-        /// Returns the store name of the first matching catalogue row, or an empty string. Access
-        /// matches extension OR subfolder, so it may pick another row with the same file name.
+        /// Returns the store name of the first matching catalogue row of the set, or an empty
+        /// string.
         /// </summary>
         public string GetStoreName(string sExt, string sSubFolder, string sFName, long lngSetNameID)
         {
@@ -3169,7 +3169,7 @@ namespace Delete.UIControls
                 Manager.WriteLog("Filename for Storename Chars:" + sFName);
                 if (Manager.DBType == 0)
                 {
-                    strQuery = "SELECT StoreName FROM [Catalog] WHERE [Filename] = '" + sFName + "' And ([Extension] = '" + SqlQuote(sExt) + "' Or [SubFolder] = '" + SqlQuote(sSubFolder) + "')";
+                    strQuery = "SELECT StoreName FROM [Catalog] WHERE [Filename] = '" + sFName + "' And ([Extension] = '" + SqlQuote(sExt) + "' Or [SubFolder] = '" + SqlQuote(sSubFolder) + "') And [SetNameID] = " + lngSetNameID;
                 }
                 else if (Manager.DBType == 1)
                 {
@@ -3279,12 +3279,13 @@ namespace Delete.UIControls
                     // This call may only clear one location flag and keep the row. In that case,
                     // status is false and nothing is deleted here.
                     bool status = getStatusForDeleteCatalog(Manager.gBackupLocation.ToString(), sFName, sExt, sSubFolder, strStoreName, lSetID);
-                    // A positive long path ID means the name is stored in LongPaths256. That row
-                    // is removed first, and the catalogue row is then matched by LPathID rather
-                    // than by name.
+                    // A positive long path ID means the name is stored in LongPaths256. When the
+                    // catalogue row goes, that row is removed first, and the catalogue row is then
+                    // matched by LPathID rather than by name.
                     if (lngLongPathID > 0)
                     {
-                        Delete_From_Longpath256(lngLongPathID);
+                        if (status)
+                            Delete_From_Longpath256(lngLongPathID);
                         strDeleteQ = "DELETE FROM [Catalog] WHERE [LPathID] = " + lngLongPathID + " And ([Extension] = '" + SqlQuote(sExt) + "'  OR [SubFolder] = '" + SqlQuote(sSubFolder) + "')";
                         Manager.WriteLog("Long Path QUERY -  " + strDeleteQ);
                         Manager.WriteLog("Long Path ID -  " + lngLongPathID.ToString());
@@ -3294,14 +3295,14 @@ namespace Delete.UIControls
                         strDeleteQ = "DELETE FROM [Catalog] WHERE [Filename] = '" + sFName + "'"
                                          + " " + "And ([Extension] = '" + SqlQuote(sExt) + "'"
                                          + " " + " OR "
-                                         + " " + " [SubFolder] = '" + SqlQuote(sSubFolder) + "')";
+                                         + " " + " [SubFolder] = '" + SqlQuote(sSubFolder) + "')"
+                                         + " " + "And [StoreName] = '" + SqlQuote(strStoreName) + "'";
                     }
 
                     else if (Manager.DBType == 1)
                     {
                         // SQL Server matches on name, extension, set and store name. Access
-                        // matches only on name and either extension or subfolder, so it can remove
-                        // more than one row.
+                        // matches on name, either extension or subfolder, and store name.
                         strDeleteQ = "DELETE FROM [Catalog] WHERE [Filename] = N'" + sFName + "'"
                                                + " " + "AND ([Extension] = '" + SqlQuote(sExt) + "'" + " " + "AND [SetNameID] = '" + lSetID + "' AND [StoreName] = N'" + SqlQuote(strStoreName) + "')";
                     }
@@ -3327,6 +3328,7 @@ namespace Delete.UIControls
                                 {
                                     Manager.WriteLog("ERROR in DeleteFileFromServer() - " + e.Message.ToString());
                                     oleDB.Close();
+                                    throw;
                                 }
                             }
                             else if (Manager.DBType == 1)
@@ -3345,6 +3347,7 @@ namespace Delete.UIControls
                                 catch (Exception ex)
                                 {
                                     Manager.WriteLog("ERROR in GetStoreName() - " + ex.Message.ToString());
+                                    throw;
                                 }
                             }
                         }
@@ -3501,22 +3504,20 @@ namespace Delete.UIControls
                 sQry = "";
                 if (Manager.DBType == 0)
                 {
-                    // AND binds tighter than OR. The second term therefore matches any row with
-                    // Delete = 1 and a patch name, whatever its file name.
                     sQry = "Select Count(*) from [Catalog] Where [FileName]= '" + sFName + "'"
                         + " " + " AND [FullPfolder]='" + SqlQuote(sSubFolder) + "'"
-                        + " " + "And [Delete]=-1"
+                        + " " + "And ([Delete]=-1"
                         + " " + " OR "
-                        + " " + " [Delete]=1"
+                        + " " + " [Delete]=1)"
                         + " " + "AND [PatchName] <>''";
                 }
                 else if (Manager.DBType == 1)
                 {
                     sQry = "Select Count(*) from [Catalog] Where [FileName]= N'" + sFName + "'"
                         + " " + " AND [FullPfolder]='" + SqlQuote(sSubFolder) + "'"
-                        + " " + "And [Delete]=-1"
+                        + " " + "And ([Delete]=-1"
                         + " " + " OR "
-                        + " " + " [Delete]=1"
+                        + " " + " [Delete]=1)"
                         + " " + "AND [PatchName] <>''";
                 }
                 Manager.WriteLog("CheckPatchExist() - QUERY Check patch Exists - " + sQry);
@@ -3622,8 +3623,8 @@ namespace Delete.UIControls
         }
 
         /// <summary>
-        /// Same check as CheckPachExist, but for patches that are not deleted (Delete = 0). A match
-        /// means the base must be kept.
+        /// Same check as CheckPachExist, but for patches that are not deleted (Delete = 0). A match,
+        /// or a check that fails, means the base must be kept.
         /// </summary>
         public bool CheckPachExistExclude(string sExt, string sSubFolder, string sFName, string sPName, long lSetID, long PType)
         {
@@ -3696,7 +3697,8 @@ namespace Delete.UIControls
                                     catch (Exception ex)
                                     {
                                         Manager.WriteLog("ERROR in CheckPachExistExclude() - " + ex.Message.ToString());
-                                        bPatchExist = false;
+                                        // A failed check keeps the base, as a live patch would.
+                                        NumOfRowAffected = 1;
                                         oleDB.Close();
                                         cmd = null;
                                     }
@@ -3729,7 +3731,7 @@ namespace Delete.UIControls
                                     catch (Exception ex)
                                     {
                                         Manager.WriteLog("ERROR in CheckPachExistExclude() - " + ex.Message.ToString());
-                                        bPatchExist = false;
+                                        NumOfRowAffected = 1;
                                         sqlConn.Close();
                                         cmd = null;
                                     }
@@ -3754,7 +3756,7 @@ namespace Delete.UIControls
             catch (Exception ex)
             {
                 Manager.WriteLog("ERROR in CheckPachExistExclude() - " + ex.Message.ToString());
-                bPatchExist = false;
+                bPatchExist = true;
                 return bPatchExist;
             }
         }
@@ -3858,7 +3860,8 @@ namespace Delete.UIControls
         #region Check for Base file having LongPath
         /// <summary>
         /// Finds the long path ID of the file. If several rows match, the last one read wins, and
-        /// it is also kept in trimend for deleteCat. Returns false when there is none (ID 0).
+        /// it is also kept in trimend for deleteCat and in slngfile for DeleteLongPathEntry.
+        /// Returns false when there is none (ID 0).
         /// </summary>
         public bool CheckLongPathEntry(string sExt, string sSubFolder, string sFName, string Lngpaths256)
         {
@@ -3911,7 +3914,7 @@ namespace Delete.UIControls
                                         // Values outside the Int32 range are skipped quietly by
                                         // the inner catch.
                                         lngLongPathID = Convert.ToInt32(dr.GetValue(dr.GetOrdinal("LPathID")));
-                                        trimend = lngLongPathID.ToString();
+                                        trimend = slngfile = lngLongPathID.ToString();
                                         Manager.WriteLog("LONGPATH ENTRY EXISTS IN CATALOG TABLE............." + Concat);
                                     }
                                     catch (Exception)
@@ -3964,7 +3967,7 @@ namespace Delete.UIControls
                                     try
                                     {
                                         lngLongPathID = Convert.ToInt32(dr.GetValue(dr.GetOrdinal("LPathID")));
-                                        trimend = lngLongPathID.ToString();
+                                        trimend = slngfile = lngLongPathID.ToString();
                                         Manager.WriteLog("Longpath ID inside checklongpathentry :" + lngLongPathID.ToString());
                                         Manager.WriteLog("Checking For LongPathEntry :" + lngLongPathID.ToString());
                                     }
@@ -4006,7 +4009,7 @@ namespace Delete.UIControls
         #region gettin file size
         /// <summary>
         /// Returns OrigSize as text, or "0" on a query error. Access looks the value up by store
-        /// name using the file name given; SQL Server uses all four keys.
+        /// name; SQL Server uses all four keys.
         /// </summary>
         public string GetFileSize(string strFileName, string strExtension, string strStorName, long lngSetID)
         {
@@ -4020,7 +4023,7 @@ namespace Delete.UIControls
                 strFileName = strFileName.Replace("'", "''");
                 if (Manager.DBType == 0)
                 {
-                    strQuery = "SELECT [OrigSize] FROM [Catalog] WHERE [StoreName] = '" + strFileName + "'";
+                    strQuery = "SELECT [OrigSize] FROM [Catalog] WHERE [StoreName] = '" + SqlQuote(strStorName) + "'";
                 }
                 if (Manager.DBType==1)
                 {
@@ -4213,7 +4216,8 @@ namespace Delete.UIControls
                 lngLongPathID = 0; //Default to 0
                 string strDetectBackupLocation;
                 // strBackupLoc must hold at least four flag characters. The StringBuilder index
-                // write below throws for a shorter value, and the outer catch then returns true.
+                // write below throws for a shorter value, and the outer catch then returns false,
+                // so the row is kept.
                 strDetectBackupLocation = strBackupLoc;
                 System.Text.StringBuilder strbldr = new System.Text.StringBuilder(strDetectBackupLocation);
                 if (strBackupLocation == "Local")
@@ -4268,7 +4272,7 @@ namespace Delete.UIControls
                     string strQueryForUpdate = "";
                     if (Manager.DBType == 0)
                     {
-                        strQueryForUpdate = "UPDATE [Catalog] Set BackupLocation='" + SqlQuote(strDetectBackupLocation) + "'" + " " + "WHERE [Filename] = '" + fName + "'" + " " + "And [Extension] = '" + SqlQuote(sExtension) + "'" + " " + "And [SubFolder] = '" + SqlQuote(sSubFolder) + "'";
+                        strQueryForUpdate = "UPDATE [Catalog] Set BackupLocation='" + SqlQuote(strDetectBackupLocation) + "'" + " " + "WHERE [Filename] = '" + fName + "'" + " " + "And [Extension] = '" + SqlQuote(sExtension) + "'" + " " + "And [SubFolder] = '" + SqlQuote(sSubFolder) + "'" + " " + "And [StoreName] = '" + SqlQuote(strStoreName) + "'";
                     }
                     else if (Manager.DBType == 1)
                     {
@@ -4358,7 +4362,7 @@ namespace Delete.UIControls
             catch (Exception ex)
             {
                 Manager.WriteLog("ERROR in getStatusForDeleteCatalog() - " + ex.Message.ToString());
-                return statusObj;
+                return false;
             }
         }
         #endregion

@@ -24,6 +24,19 @@ public class CatalogueTests
     }
 
     [Fact]
+    public void StoreNameComesFromTheFilesOwnSet()
+    {
+        using (Client client = new Client())
+        {
+            client.AddFile(1, @"C:\Docs\a.txt", false);
+            client.AddFile(2, @"C:\Docs\a.txt", false);
+            client.Sql("UPDATE [Catalog] SET SetNameID = 2, SubFolder = 'weekly' WHERE ID = 2");
+            colRestore list = Client.Get<colRestore>(new RestoreUI(true, ""), "cRestoreList");
+            Assert.Equal("store2", list.GetStoreName("txt", "weekly", @"C:\Docs\a.txt", 2));
+        }
+    }
+
+    [Fact]
     public void ClearSearchResetsTheMarks()
     {
         using (Client client = new Client())

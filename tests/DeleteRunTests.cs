@@ -9,15 +9,16 @@ public class DeleteRunTests
 {
     private static string Status(RestoreUI ui) { return Client.Get<StatusStrip>(ui, "statusStrip1").Items[0].Text; }
 
-    /// <summary>Searches, checks everything and answers Yes to Start Delete.</summary>
-    private static RestoreUI Start(Client client, List<string> events)
+    /// <summary>Searches the location, checks everything and answers Yes to Start Delete.</summary>
+    private static RestoreUI Start(Client client, List<string> events, string location = "All")
     {
         client.StartServer();
         RestoreUI ui = client.Show();
         client.Connect(ui);
         ui.RestoreStarted += (s, e) => events.Add("started");
-        ui.FileRestoreFinished += (s, e) => { if (!events.Contains("file " + e.FileID)) events.Add("file " + e.FileID); };
+        ui.FileRestoreFinished += (s, e) => events.Add("file " + e.FileID);
         ui.RestoreFinished += (s, e) => events.Add("finished");
+        Client.Get<ComboBox>(ui, "cmbBackupLocation").SelectedItem = location;
         Client.Click(ui, "btnSearch");
         Client.Get<TreeView>(ui, "tvwSelection").Nodes[0].Checked = true;
         Assert.Equal("Do you want to Delete?", Client.Answer(DialogResult.Yes, () => Client.Click(ui, "btnRestore")));
@@ -39,12 +40,16 @@ public class DeleteRunTests
         {
             client.AddFile(1, @"C:\Docs\a.txt", true);
             client.AddFile(2, @"C:\Docs\b.txt", true);
+            // An older backup of a.txt is not shown (latest only) and keeps its row and file.
+            client.AddFile(3, @"C:\Docs\a.txt", true);
+            client.Sql("UPDATE [Catalog] SET DateStamp = '2026-11-01' WHERE ID = 3");
             RestoreUI ui = Start(client, events);
             Finish(ui);
             Assert.Equal("Delete Completed.", Status(ui));
             Assert.Equal(new[] { "started", "file 1", "file 2", "finished" }, events.ToArray());
             Assert.False(File.Exists(client.ServerFile(1)) || File.Exists(client.ServerFile(2)));
-            Assert.Equal(0, client.Count("1 = 1"));
+            Assert.True(File.Exists(client.ServerFile(3)));
+            Assert.Equal(new long[] { 1, 0 }, new[] { client.Count("ID = 3"), client.Count("ID <> 3") });
             GLItem files = (GLItem)Client.Get<GlacialList>(ui, "RProgressGLList").Items[0];
             Assert.Equal(new[] { "Files", "2", "2" }, new[] { files.Text, files.SubItems[1].Text, files.SubItems[2].Text });
         }
@@ -52,9 +57,12 @@ public class DeleteRunTests
         {
             client.AddFile(1, @"C:\Docs\a.txt", true);
             client.AddFile(2, @"C:\Docs\b.txt", false);
+            events.Clear();
             RestoreUI ui = Start(client, events);
             Finish(ui);
             Assert.Equal("Delete Completed With Errors.", Status(ui));
+            // The file that failed is not reported as finished.
+            Assert.Equal(new[] { "started", "file 1", "finished" }, events.ToArray());
             Assert.False(File.Exists(client.ServerFile(1)));
             Assert.Equal(1, client.Count("ID = 2"));
             Assert.Equal(0, client.Count("ID = 1"));
@@ -67,13 +75,27 @@ public class DeleteRunTests
             client.AddFile(1, @"C:\Docs\a.txt", true, ", Patch", ", 1");
             client.AddFile(2, @"C:\Docs\a.txt", true, ", Patch, PatchName, FullPFolder", ", 2, 'a.patch', 'daily'");
             client.Sql("UPDATE [Catalog] SET DateStamp = '2026-11-01' WHERE ID = 2");
+            // A deleted patch of another file does not count as a patch of this one.
+            client.AddFile(3, @"C:\Docs\c.txt", false, ", [Delete], PatchName", ", 1, 'c.patch'");
+            client.Sql("UPDATE [Catalog] SET DateStamp = '2026-11-01' WHERE ID = 3");
+            client.AddFile(4, @"C:\Docs\c.txt", true);
             RestoreUI ui = Start(client, events);
             Finish(ui);
             Assert.Equal("Delete completed with warning(s).", Status(ui));
             Assert.True(File.Exists(client.ServerFile(1)));
-            Assert.Equal(2, client.Count("1 = 1"));
+            Assert.Equal(2, client.Count("ID < 3"));
         }
-    
+        using (Client client = new Client())
+        {
+            // Deleted from the server only: the long-path row stays while the local copy does.
+            client.AddFile(1, @"C:\Docs\long.txt", true, ", LPathID", ", 9");
+            client.Sql("UPDATE [Catalog] SET BackupLocation = '1100'; INSERT INTO LongPaths256 (LPathID) VALUES (9)");
+            RestoreUI ui = Start(client, events, "Server");
+            Finish(ui);
+            Assert.False(File.Exists(client.ServerFile(1)));
+            Assert.Equal("0100", client.Sql("SELECT BackupLocation FROM [Catalog] WHERE ID = 1"));
+            Assert.Equal(1L, client.Sql("SELECT count(*) FROM LongPaths256"));
+        }
     }
 
     [Fact]
