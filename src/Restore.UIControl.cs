@@ -168,18 +168,16 @@ namespace Delete.UIControls
 		/// <returns></returns>
 		private static string GetIniFileString(string iniFile, string category, string key, string defaultValue)
 		{
-			string file;
+			System.Text.StringBuilder file;
 			try
 			{
-				// The buffer is pre-filled to 1024 characters because GetPrivateProfileString
-				// writes into the string. Values longer than the buffer are cut off.
-				file = new String(' ', 1024);
+				// GetPrivateProfileString writes the value into a 1024-character buffer. Values
+				// longer than the buffer are cut off.
+				file = new System.Text.StringBuilder(1024);
 
 				// DEVNOTE: This function excludes spaces ahead of the value when it is read from the file
 				GetPrivateProfileString(category, key, defaultValue, file, 1024, iniFile);
-				// The API null-terminates the value inside the padded buffer. Splitting on '\0'
-				// drops the terminator and the trailing padding spaces.
-				return file.Split('\0')[0];
+				return file.ToString();
 			}
 			catch (Exception) { return ""; }
 

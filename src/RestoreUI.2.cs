@@ -66,12 +66,12 @@ namespace Delete.UIControls
             {
                 String strIsVista = regKey.GetValue("IsVista", "false").ToString();
                 String sDisableNewFolder = regKey.GetValue("DisableNewFolder", "false").ToString();
-                // A missing LogFolder throws here and skips the rest of the setup, including the
-                // database, language and list binding, so the retry count falls back to 5.
-                logFile = regKey.GetValue("LogFolder").ToString();
+                // A missing LogFolder or RestoreFolder keeps its default. Another missing value
+                // skips the rest of the setup, so the retry count falls back to 5.
+                logFile = regKey.GetValue("LogFolder", logFile).ToString();
                 Manager.LogLevel = Convert.ToInt32(regKey.GetValue("LogLevel"));
                 intDownloadRetryCount = Convert.ToInt32(regKey.GetValue("RetryDownload", 5));
-                strRedirect = regKey.GetValue("RestoreFolder").ToString();
+                strRedirect = regKey.GetValue("RestoreFolder", "").ToString();
 
                 string clientDBPath = regKey.GetValue("ClientDB").ToString();
 
@@ -273,10 +273,10 @@ namespace Delete.UIControls
             {
                 String strIsVista = Convert.ToString(regKey.GetValue("IsVista", "false"));
                 String sDisableNewFolder = Convert.ToString(regKey.GetValue("DisableNewFolder", "false"));
-                logFile = regKey.GetValue("LogFolder").ToString();
+                logFile = regKey.GetValue("LogFolder", logFile).ToString();
                 Manager.LogLevel = Convert.ToInt32(regKey.GetValue("LogLevel"));
                 intDownloadRetryCount = Convert.ToInt32(regKey.GetValue("RetryDownload", 5));
-                strRedirect = regKey.GetValue("RestoreFolder").ToString();
+                strRedirect = regKey.GetValue("RestoreFolder", "").ToString();
                 // The catalogue is found from the same settings as in the designer constructor.
                 Manager.DBPath = Path.Combine(regKey.GetValue("ClientDB").ToString(), "backup.mdb");
                 Manager.DBType = Convert.ToInt32(regKey.GetValue("DBType"));
@@ -337,6 +337,7 @@ namespace Delete.UIControls
                         Manager.CanClose = true;
                         cRestoreList.ReleaseFTPComponent();
                         OnCancelled(e);
+                        tmrRestore.Enabled = false;
                     }
                     else if (cRestoreList.Count > 0)
                     {
@@ -454,12 +455,11 @@ namespace Delete.UIControls
                             {
                                 Manager.WriteLog("Error Handling - tmrRestoreTick()", 3);
                             }
-                            // Any pending Exchange work holds back completion. Once
-                            // bExchRestoreinProgress is set, this block never reports completion,
-                            // because nothing here clears the flag.
+                            // Any pending Exchange work holds back completion. It runs on a pool
+                            // thread, which clears bExchRestoreinProgress when it is done.
                             if ((cRestoreList.ExchRestoreCount() > 0) && !bExchRestoreinProgress)
                             {
-                                bExchRestoreinProgress = true;
+                                ExchangeRestore();
                             }
 
                             if (cRestoreList.ExchRestoreCount() == 0 && !bExchRestoreinProgress && (cRestoreList.DownloadDoneCount + cRestoreList.DownloadErrorCount >= cRestoreList.Count))
@@ -789,7 +789,7 @@ namespace Delete.UIControls
                             if (cRestoreList.Count > 0)
                             {
                                 // The caption changes before the later prompts. If the user then
-                                // declines the plugin prompt, the button stays labelled "Cancel".
+                                // declines the plugin prompt, the screen is given back.
                                 btnRestore.Text = "Cancel";
                                 // The redirect prompt appears only in restore mode when no
                                 // redirect folder is stored.
@@ -819,7 +819,7 @@ namespace Delete.UIControls
                                         {
                                             strRedirect = fldrRestore.SelectedPath;
                                             reg = Microsoft.Win32.Registry.LocalMachine;
-                                            regKs = reg.OpenSubKey("Software\\Quantum Tech, Inc.\\Remote Backup\\Settings");
+                                            regKs = reg.OpenSubKey("Software\\Quantum Tech, Inc.\\Remote Backup\\Settings", true);
                                             try
                                             {
                                                 // The chosen folder is saved so later sessions use
@@ -883,6 +883,9 @@ namespace Delete.UIControls
                                 {
                                     if (DialogResult.No == MessageBox.Show("Plugin Files(System State, Active Directory, SQL Server, Exchange Server, SharePoint) will always be deleted from the Original Location. Do you wish to continue?.", "Plugin Delete", MessageBoxButtons.YesNo, MessageBoxIcon.Question))
                                     {
+                                        btnRestore.Text = "Start Delete";
+                                        EnableControls(true);
+                                        tvwSelection.Enabled = true;
                                         return;
                                     }
                                 }

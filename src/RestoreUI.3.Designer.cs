@@ -127,11 +127,11 @@ namespace Delete.UIControls
 					bool isVista = objSubKey.GetValue("IsVista", "false").ToString().ToLower().EndsWith("true");
 					bool DisableNewFolder = objSubKey.GetValue("DisableNewFolder", "false").ToString().ToLower().EndsWith("true");
 
-					sLogFolder = objSubKey.GetValue("LogFolder").ToString();
+					sLogFolder = objSubKey.GetValue("LogFolder", sLogFolder).ToString();
 					Manager.LogLevel = System.Convert.ToInt32(objSubKey.GetValue("LogLevel"));
 					intDownloadRetryCount = System.Convert.ToInt32(objSubKey.GetValue("RetryDownload", 5));
 
-					strRedirect = objSubKey.GetValue("RestoreFolder").ToString();
+					strRedirect = objSubKey.GetValue("RestoreFolder", "").ToString();
 
 					string sDBPath = objSubKey.GetValue("ClientDB").ToString();
                     _DBPath = System.IO.Path.Combine(sDBPath, "backup.mdb");
@@ -242,7 +242,7 @@ namespace Delete.UIControls
 				} else if (bFailsafe) {
 					miFailsafeIX += 1;
 					if (miFailsafeIX >= miFailsafeCount) {
-						miFailsafeIX = 1;
+						miFailsafeIX = 0;
 						//Reset to prime FTPURL
 						strCurServer = null;
 					} else {
@@ -584,6 +584,8 @@ namespace Delete.UIControls
 								tnnode.Tag = cRestHolder;
 							}
 							tnParent = tnnode;
+						} else if (tnnode.FullPath == Manager.UnAppendBS(strRootAbsPath)) {
+							tnParent = tnnode;
 						} else {
 							intNodeIconType = CustomIcon(strContRoot, strNodeChild, strRootAbsPath);
 							if (intNodeIconType == 1) {
@@ -697,9 +699,9 @@ namespace Delete.UIControls
             {
                 if (tn.Checked)
                 {
-                    tmp_cRestore = (cRestore)tn.Tag;
+                    tmp_cRestore = tn.Tag as cRestore;
 
-                    if (tmp_cRestore.RealRestore && tmp_cRestore.FileName != null)
+                    if (tmp_cRestore != null && tmp_cRestore.RealRestore && tmp_cRestore.FileName != null)
                     {
                         cRestoreList.Add(tmp_cRestore);
                     }

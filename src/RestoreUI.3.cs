@@ -343,8 +343,9 @@ namespace Delete.UIControls
                                             DialogResult result = MessageBox.Show("Do you wish to delete the contents and settings of SharePoint to their original location? \r\n Select Yes to Overwrite. \r\n Select No to delete the contents and settings to a new server.", "SharePoint Restore - Overwrite or New", MessageBoxButtons.YesNoCancel, MessageBoxIcon.Question) ;
 										                                    
 										                                     // Choosing No opens the redirect dialog. Cancelling
-										                                     // that dialog unchecks the node and leaves the
-										                                     // counter untouched, like choosing Cancel.
+										                                     // that dialog unchecks the node, like choosing Cancel.
+										                                     // The uncheck runs this handler again, which takes
+										                                     // the plug-in count down, so it is raised first.
 										                                     if (result == DialogResult.No)
 										                                     {
 										                                         SpRedirectRestore spRedRest = new SpRedirectRestore();
@@ -352,6 +353,7 @@ namespace Delete.UIControls
 										                                         if (spRedRest.bCancalled)
 										                                         {
 										                                             Manager.SPNewRestore = false;
+										                                             intPluginFiles++;
 										                                             e.Node.Checked = false;
 										                                             // The cursor is restored before every early return,
 										                                             // because the wait cursor was set at the start of
@@ -365,6 +367,7 @@ namespace Delete.UIControls
 										                                     else if (result == DialogResult.Cancel)
 										                                     {
 										                                         Manager.SPNewRestore = false;
+										                                         intPluginFiles++;
 										                                         e.Node.Checked = false;
 										                                         this.Cursor = Curs;
 										                                         return;
@@ -379,6 +382,7 @@ namespace Delete.UIControls
                                     }
                                     else
                                     {
+                                        intPluginFiles++;
                                         e.Node.Checked = false;
                                         this.Cursor = Curs ;
                                         return;
@@ -405,8 +409,8 @@ namespace Delete.UIControls
                                 {
                                     if (bSwitchDelete)
                                     {
-                                        this.sMsg1 = GetIniFileString(langfile, "restore", "Msg7", "Updating File Delete (");
-                                        this.sMsg2 = " " + GetIniFileString(langfile, "restore", "Msg6", " Files)");
+                                        this.sMsg1 = GetIniFileString(langfile, "delete", "Msg7", "Updating File Delete (");
+                                        this.sMsg2 = " " + GetIniFileString(langfile, "delete", "Msg6", " Files)");
                                     }
                                     else
                                     {
@@ -653,14 +657,14 @@ namespace Delete.UIControls
                 {
 
                     // A cancelled run logs out and releases the FTP component before raising
-                    // Cancelled, so listeners see the connection already closed.
+                    // Cancelled, so listeners see the connection already closed, and ends.
                     if (Manager.ProcessCancelled == true)
                     {
                         cRestoreList.Logout();
                         Manager.CanClose = true;
                         cRestoreList.ReleaseFTPComponent();
                         OnCancelled(aEventArgs);
-
+                        bDone = true;
                     }
                     else
                     {
@@ -767,11 +771,11 @@ namespace Delete.UIControls
                                 cRestoreList.DownloadDoneCount + cRestoreList.DownloadErrorCount
                                 && cRestoreList.DownloadDoneCount + cRestoreList.DownloadErrorCount >= cRestoreList.Count)
                             {
-                                // Pending Exchange items hold off completion. On the first pass
-                                // that sees them, only the in-progress flag is raised.
+                                // Pending Exchange items hold off completion. The first pass that
+                                // sees them starts the Exchange work, which raises the flag.
                                 if (cRestoreList.ExchRestoreCount() > 0 && !bExchRestoreinProgress)
                                 {
-                                    bExchRestoreinProgress = true;
+                                    ExchangeRestore();
                                 }
                                 else if (cRestoreList.ExchRestoreCount() == 0 && !bExchRestoreinProgress && cRestoreList.DownloadDoneCount + cRestoreList.DownloadErrorCount >= cRestoreList.Count)
                                 {
@@ -798,8 +802,8 @@ namespace Delete.UIControls
                                             Manager.WriteLog("Restore Complete.", Manager.LogFileFlag.General);
                                         }
                                     }
-                                    // bDone is set only on this completion path, and it is the
-                                    // only way out of the loop other than an exception.
+                                    // bDone is set on this completion path and on cancel; they are
+                                    // the only ways out of the loop other than an exception.
                                     bDone = true;
                                     if (Manager.bSysStateRestoreCompleted)
                                     {

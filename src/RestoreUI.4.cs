@@ -334,14 +334,14 @@ namespace Delete.UIControls
 							if(bSwitchDelete)
 								cItem.SubItems[4].Text = GetIniFileString(langfile,"delete","DownloadCompleted","Deleted");
 							else
-								cItem.SubItems[4].Text = GetIniFileString(langfile,"restore","DownloadCompleted","Download Completed");
+								cItem.SubItems[4].Text = GetIniFileString(langfile,"restore","RestoreCompleted","Restore Completed");
 						}
 						else
 						{
 							if(bSwitchDelete) //'switch stuff
 								cItem.SubItems[4].Text = "Deleted.";
 							else
-								cItem.SubItems[4].Text = "Download Completed.";
+								cItem.SubItems[4].Text = "Restore Completed.";
 						}
 					}
 				}
@@ -807,8 +807,8 @@ namespace Delete.UIControls
 		}
 
 		/// <summary>
-		/// Takes the next entry waiting for extraction and marks it as status 4 with extraction in
-		/// progress before refreshing its row. If no entry is waiting, nothing happens.
+		/// Takes the next entry waiting for extraction, marks it as in extraction and refreshes
+		/// its row. If no entry is waiting, nothing happens.
 		/// </summary>
 		private void StartRestore()
 		{
@@ -822,12 +822,16 @@ namespace Delete.UIControls
 				cApMan.cRestoreList = cRestoreList;
 				cApMan.CRestoreClass = cRetRest;
 				cApMan.DestPath = strRedirect;
-				// The Manager built above is only configured here. Its work is not started by this
-				// method. A deleted file has nothing to extract, so in delete mode it is done here.
-				cRetRest.Status = 4;
+				// A deleted file has nothing to extract, so in delete mode it is done here. In
+				// restore mode the Manager extracts it on a pool thread and sets its status.
 				cRetRest.ExtractinProgress = true;
 				if (bSwitchDelete)
+				{
+					cRetRest.Status = 4;
 					cRestoreList.IncrementRestoreCount();
+				}
+				else
+					System.Threading.ThreadPool.QueueUserWorkItem(new System.Threading.WaitCallback(cApMan.ProcessRestore));
 				UpdateProgressItem(cRetRest);
 			}
 		}

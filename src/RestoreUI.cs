@@ -53,7 +53,7 @@ namespace Delete.UIControls
         /// never probes for an ANSI variant; GetLastError is kept for Marshal.GetLastWin32Error.
         /// </summary>
         [System.Runtime.InteropServices.DllImportAttribute("KERNEL32.DLL", EntryPoint = "GetPrivateProfileStringW", CharSet = System.Runtime.InteropServices.CharSet.Unicode, ExactSpelling = true, SetLastError = true)]
-        public static extern int GetPrivateProfileString(string lpAppName, string lpKeyName, string lpDefault, string lpReturnString, int nSize, string lpFilename);
+        public static extern int GetPrivateProfileString(string lpAppName, string lpKeyName, string lpDefault, System.Text.StringBuilder lpReturnString, int nSize, string lpFilename);
         [System.Runtime.InteropServices.DllImportAttribute("KERNEL32.DLL", EntryPoint = "WritePrivateProfileStringW", CharSet = System.Runtime.InteropServices.CharSet.Unicode, ExactSpelling = true, SetLastError = true)]
         public static extern int WritePrivateProfileString(string lpAppName, string lpKeyName, string lpString, string lpFilename);
 

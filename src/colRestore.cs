@@ -684,7 +684,7 @@ namespace Delete.UIControls
         [DllImport("KERNEL32.DLL", EntryPoint = "GetPrivateProfileStringW"
                , ExactSpelling = true, CharSet = CharSet.Unicode, SetLastError = true)]
         public static extern int GetPrivateProfileString(
-             string lpAppName, string lpKeyName, string lpDefault, string lpReturnString
+             string lpAppName, string lpKeyName, string lpDefault, System.Text.StringBuilder lpReturnString
              , int nSize, string lpFilename);
 
         [DllImport("KERNEL32.DLL", EntryPoint = "WritePrivateProfileStringW"
@@ -701,9 +701,9 @@ namespace Delete.UIControls
             string str;
             try
             {
-                var szBuffer = new String(' ', 1024);
+                var szBuffer = new System.Text.StringBuilder(1024);
                 GetPrivateProfileString(category, key, defaultValue, szBuffer, 1024, iniFile);
-                str = szBuffer.Split(new char[] { '\0' })[0];
+                str = szBuffer.ToString();
             }
             catch (Exception)
             {

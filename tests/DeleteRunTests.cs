@@ -114,6 +114,45 @@ public class DeleteRunTests
             Assert.True(File.Exists(client.ServerFile(1)));
             Assert.Equal(1, client.Count("ID = 1"));
         }
+        using (Client client = new Client())
+        {
+            // A host cancels through Manager.ProcessCancelled: the run ends once and the screen
+            // comes back.
+            client.AddFile(1, @"C:\Docs\a.txt", true);
+            List<string> events = new List<string>();
+            Manager.ProcessCancelled = true;
+            try
+            {
+                RestoreUI ui = Start(client, events);
+                ui.Cancelled += (s, e) => events.Add("cancelled");
+                Finish(ui);
+            }
+            finally
+            {
+                Manager.ProcessCancelled = false;
+            }
+            Assert.Equal(new[] { "started", "cancelled" }, events.ToArray());
+            Assert.True(File.Exists(client.ServerFile(1)));
+        }
+        using (Client client = new Client())
+        {
+            // Without a screen the run ends as well.
+            client.AddFile(1, @"C:\Docs\a.txt", true);
+            client.StartServer();
+            RestoreUI ui = new RestoreUI(true, client.Folder);
+            client.Connect(ui);
+            int cancelled = 0;
+            ui.RestoreStarted += (s, e) => Manager.ProcessCancelled = true;
+            ui.Cancelled += (s, e) => cancelled++;
+            ui.AddItemToRestore(new cRestore(1, @"C:\Docs\a.txt", "txt", "daily", 1, System.DateTime.Now, "", "", 0, "store1", 0, "", "", 1024, 512, 0, "", false, "", "1000", 0));
+            System.Threading.Thread run = new System.Threading.Thread(ui.Restore_Start) { IsBackground = true };
+            run.Start();
+            bool ended = run.Join(10000);
+            Manager.ProcessCancelled = false;
+            Assert.True(ended);
+            Assert.Equal(1, cancelled);
+            Assert.True(File.Exists(client.ServerFile(1)));
+        }
     }
 
     [Fact]

@@ -22,10 +22,27 @@ public class ScreenTests
             Assert.StartsWith(Path.Combine(client.Folder, "DeleteLog_"), Manager.LogFile);
             Assert.Contains("Calling - DeleteUI()...", client.Log());
         }
+        using (Client client = new Client())
+        {
+            // No restore folder is set where nothing was ever restored.
+            using (Microsoft.Win32.RegistryKey key = Microsoft.Win32.Registry.LocalMachine.OpenSubKey(DeleteHost.Program.SettingsKey, true))
+                key.DeleteValue("RestoreFolder");
+            RestoreUI ui = client.Show();
+            Assert.Equal(5, Client.Get<ComboBox>(ui, "cmbDate").Items.Count);
+            Assert.Equal(4, Client.Get<ComboBox>(ui, "cmbBackupLocation").Items.Count);
+            Assert.Equal(Path.Combine(client.Folder, "backup.mdb"), Manager.DBPath);
+        }
+    }
+
+    private static void AssertScreenBack(RestoreUI ui)
+    {
+        Assert.True(Client.Get<Button>(ui, "btnSearch").Enabled && Client.Get<Button>(ui, "btnAdd").Enabled);
+        Assert.True(Client.Get<TreeView>(ui, "tvwSelection").Enabled);
+        Assert.Equal("Start Delete", Client.Get<Button>(ui, "btnRestore").Text);
     }
 
     [Fact]
-    public void StartDeleteWithNothingCheckedGivesTheScreenBack()
+    public void StartDeleteWithNothingCheckedOrDeclinedGivesTheScreenBack()
     {
         using (Client client = new Client())
         {
@@ -33,9 +50,17 @@ public class ScreenTests
             RestoreUI ui = client.Show();
             Client.Click(ui, "btnSearch");
             Assert.Equal("Do you want to Delete?", Client.Answer(DialogResult.Yes, () => Client.Click(ui, "btnRestore")));
-            Assert.True(Client.Get<Button>(ui, "btnSearch").Enabled && Client.Get<Button>(ui, "btnAdd").Enabled);
-            Assert.True(Client.Get<TreeView>(ui, "tvwSelection").Enabled);
-            Assert.Equal("Start Delete", Client.Get<Button>(ui, "btnRestore").Text);
+            AssertScreenBack(ui);
+        }
+        using (Client client = new Client("RestoreFolder", "/tmp"))
+        {
+            // Plugin files with a redirect folder set ask once more; No gives the screen back.
+            client.AddFile(1, @"C:\Docs\a.txt", true, ", Plugin", ", 'SQL Server'");
+            RestoreUI ui = client.Show();
+            Client.Click(ui, "btnSearch");
+            Client.Get<TreeView>(ui, "tvwSelection").Nodes[0].Checked = true;
+            Client.Answer(DialogResult.Yes, () => Client.Click(ui, "btnRestore"), DialogResult.No);
+            AssertScreenBack(ui);
         }
     }
 }
@@ -142,6 +167,24 @@ public class SelectionTests
             Assert.Equal("0", files.Text);
             Assert.False(docs.Checked || root.Checked);
             Assert.Equal(0, client.Count("[Delete] = -1"));
+        }
+        const string sharePoint = @"SOFTWARE\Microsoft\Shared Tools\Web Server Extensions\6.0";
+        using (Client client = new Client())
+        using (Microsoft.Win32.RegistryKey key = Microsoft.Win32.Registry.LocalMachine.CreateSubKey(sharePoint))
+        {
+            // A SharePoint file whose delete the user cancels is not counted as a plug-in file.
+            key.SetValue("SharePoint", "Installed");
+            key.SetValue("Location", client.Folder);
+            Directory.CreateDirectory(Path.Combine(client.Folder, "BIN"));
+            File.WriteAllText(Path.Combine(client.Folder, "BIN", "stsadm.exe"), "");
+            client.AddFile(1, @"C:\Docs\a.txt", true, ", Plugin", ", 'SharePoint'");
+            RestoreUI ui = client.Show();
+            Client.Click(ui, "btnSearch");
+            TreeNode a = Client.Get<TreeView>(ui, "tvwSelection").Nodes[0].Nodes[0].Nodes[0];
+            Client.Answer(DialogResult.Cancel, () => a.Checked = true);
+            Microsoft.Win32.Registry.LocalMachine.DeleteSubKeyTree(sharePoint);
+            Assert.False(a.Checked);
+            Assert.Equal(0, Client.Get<int>(ui, "intPluginFiles"));
         }
     }
 }

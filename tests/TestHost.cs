@@ -126,19 +126,24 @@ public sealed class Client : IDisposable
         }
     }
 
-    /// <summary>Answers the next message box as a person would, and keeps its text.</summary>
-    public static string Answer(DialogResult answer, Action action)
+    /// <summary>Answers the next message box (and the one after it, when next is given) as a
+    /// person would, and keeps the first one's text.</summary>
+    public static string Answer(DialogResult answer, Action action, DialogResult next = DialogResult.None)
     {
         string text = null;
+        Form answered = null;
         System.Windows.Forms.Timer watch = new System.Windows.Forms.Timer { Interval = 50 };
         watch.Tick += (s, e) =>
         {
             foreach (Form open in Application.OpenForms)
-                if (open.GetType().Name == "MessageBoxForm")
+                if (open.GetType().Name == "MessageBoxForm" && open != answered)
                 {
-                    watch.Stop();
-                    text = open.Text;
-                    open.DialogResult = answer;
+                    if (answered != null || next == DialogResult.None)
+                        watch.Stop();
+                    if (answered == null)
+                        text = open.Text;
+                    open.DialogResult = answered == null ? answer : next;
+                    answered = open;
                     return;
                 }
         };
