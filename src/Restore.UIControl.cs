@@ -387,7 +387,7 @@ namespace Delete.UIControls
 					}
 				}
 				
-				Manager.WriteLog("ConnString - " + _ConnString.ToString());
+				Manager.WriteLog("ConnString - " + (string.IsNullOrEmpty(sDBPass) ? _ConnString.ToString() : _ConnString.Replace(sDBPass, "********")));
 				// oleDB or sqlConn is opened for the lifetime of the control. DeleteQuery opens
 				// its own connection per call.
 				if (Manager.DBType == 0) //MSACCESS DB
@@ -422,19 +422,18 @@ namespace Delete.UIControls
 			DataSet m_dSelected = new DataSet();
 			string strBaseQuery = string.Empty;
 			// The right join keeps catalog rows that have no long path. OrigName then falls back
-			// to Filename. Only rows flagged Delete = -1, Access's True, are selected.
+			// to Filename. Only rows flagged for delete (Access's True is -1, SQL Server's 1) are
+			// selected, in each database's own syntax.
 			if (string.IsNullOrEmpty(_ConnString))
 				InitiateConnection();
-			strBaseQuery = "SELECT [Catalog].ID, [Catalog].DateStamp, [Catalog].SetNameID, [Catalog].Extension, [Catalog].File, " +
-				"[Catalog].Restore, [Catalog].Status, [Catalog].Attributes, [Catalog].Filename, " +
+			strBaseQuery = "SELECT [Catalog].ID, [Catalog].DateStamp, [Catalog].SetNameID, [Catalog].Extension, [Catalog].[File], " +
+				"[Catalog].[Restore], [Catalog].Status, [Catalog].Attributes, [Catalog].Filename, " +
 				"[Catalog].StoreMethod, [Catalog].StoreName, [Catalog].LongPathID, [Catalog].OrigSize, [Catalog].PrepSize, [Catalog].TrfResult, " +
-                "[Catalog].PrepResult, [Catalog].Patch, [Catalog].FullPFolder, LongPaths.LongPath, IIf(IsNull([LongPath]),[Filename],[LongPath]) AS OrigName, SetNames.Name AS SetName, " +
+                "[Catalog].PrepResult, [Catalog].Patch, [Catalog].FullPFolder, LongPaths.LongPath, " + (Manager.DBType == 1 ? "ISNULL([LongPath],[Filename])" : "IIf(IsNull([LongPath]),[Filename],[LongPath])") + " AS OrigName, SetNames.Name AS SetName, " +
                 "[Catalog].SubFolder, [Catalog].EncryptMethod, [Catalog].Plugin, [Catalog].ModifiedDate, [Catalog].PatchName, " +
                 "[Catalog].DependentFolder " +
 				"FROM SetNames INNER JOIN (LongPaths RIGHT JOIN [Catalog] ON LongPaths.PathID = [Catalog].LongPathID) ON SetNames.ID = [Catalog].SetNameID " +
-				"Where [Catalog].Delete=-1";
-			// The query uses Access syntax (IIf, IsNull, -1 as True) and is sent unchanged on both
-			// paths.
+				"Where [Catalog].[Delete]=" + (Manager.DBType == 1 ? "1" : "-1");
 			if (Manager.DBType == 0)
 			{
 				try
@@ -471,7 +470,7 @@ namespace Delete.UIControls
 						cmd = null;
 					}
 				}
-				catch (Exception) { oleDB.Close(); }
+				catch (Exception) { sqlConn.Close(); }
 			}
 			return m_dSelected;
 		}
@@ -514,7 +513,7 @@ namespace Delete.UIControls
 			object state = null;
 			bExchRestoreinProgress = true;
 			// The work runs on a pool thread. UI updates go through Invoke, and
-			// bExchRestoreinProgress stays true until RestoreExch2010 clears it.
+			// bExchRestoreinProgress stays true until RestoreExch ends.
 			ThreadPool.QueueUserWorkItem(new WaitCallback(RestoreExch),state);
 		}
 
@@ -526,8 +525,8 @@ namespace Delete.UIControls
 		{
 			bool bIs2003 = false;
 			bool isE2010 = false;
-			// Nothing happens, and the in-progress flag is not cleared here, when no Exchange
-			// items are queued.
+			// Nothing happens when no Exchange items are queued. The in-progress flag is cleared
+			// at the end either way.
 			if (cRestoreList.ExchRestoreCount() > 0)
 			{
 				try
@@ -537,7 +536,7 @@ namespace Delete.UIControls
 					{
 						Microsoft.Win32.RegistryKey masterKey = Microsoft.Win32.Registry.LocalMachine;
 						Microsoft.Win32.RegistryKey rbPluginKey = masterKey.OpenSubKey("Software\\Quantum Tech, Inc.\\Remote Backup\\Plugins\\Exchange Server");
-						string sIs2003 = rbPluginKey.GetValue("64Bit").ToString();
+						string sIs2003 = rbPluginKey.GetValue("64Bit", "").ToString();
 						// A case-insensitive "true" under the 64Bit value selects the 2007 client,
 						// unless a 2010 marker is also present.
 						if (sIs2003.ToLower() == "true")
@@ -573,6 +572,7 @@ namespace Delete.UIControls
 					Manager.WriteLog("ERROR in Exchange Delete: " + x.Message, 0);
 				}
 			}//count>0
+			bExchRestoreinProgress = false;
 		}
 
 		#region RestoreExch2010
@@ -603,6 +603,8 @@ namespace Delete.UIControls
 					// If session creation fails, rExch2010 keeps its earlier value. Later use of
 					// it relies on the catch blocks below.
 					rExch2010 = new RBExch2010.session();
+					// A new session is not connected yet.
+					gExch2010Connected = false;
 					rExch2010.IsRestore = true;
 					rExch2010.RestoreLog = Manager.LogFile;
 				}
@@ -649,8 +651,7 @@ namespace Delete.UIControls
 					try
 					{
 						#region EXCH SESSION
-						// The connection is made once per process. Later runs reuse the connected
-						// session without re-reading credentials into it.
+						// The new session is set up and connected once per run.
 						if (!gExch2010Connected)
 						{
 							object[] param = new object[1];
@@ -772,7 +773,6 @@ namespace Delete.UIControls
 									stat2 = new UpdateStatus(AddThreadStatus);
 									this.Invoke(stat2, param1);
 									cRestoreList.RemoveExchangeItem(sExchObj);
-									restoreError = false;
 									rExch2010.hasRestoreErrors = false;
 									// hasExchangeRestoreErrors is set on success as well. Its
 									// final value is decided by restoreError at the end.
@@ -818,6 +818,7 @@ namespace Delete.UIControls
 								UpdateStatus stat1 = new UpdateStatus(AddThreadStatus);
 								this.Invoke(stat1, param1);
 								hasExchangeRestoreErrors = true;
+								restoreError = true;
 							}
 							// The list and enumerator are taken again because the current item was
 							// removed from it, and a stale ArrayList enumerator would throw.
@@ -833,21 +834,23 @@ namespace Delete.UIControls
 						UpdateStatus stat1 = new UpdateStatus(AddThreadStatus);
 						this.Invoke(stat1, param1);
 						restoreError = true;
-						alist = cRestoreList.ExchangeList;
-						// Failed logins mark every queued item. The item name, not its folder
-						// path, is queued for deletion.
+						// A copy of the list is walked, as items are removed from it.
+						alist = new ArrayList(cRestoreList.ExchangeList);
+						// Failed logins mark every queued item, and its folder is queued for
+						// deletion.
 						foreach (string sExchObj in alist)
 						{
 							cRestoreList.UpdateExchItems(sExchObj, "Exchange Server Login Failed", 5);
 							cRestoreList.RemoveExchangeItem(sExchObj);
+							String sPath = System.IO.Path.Combine(Manager.AppendBS(Manager.RefPath) + "Exchange Server", sExchObj);
 							if (dirRmv.Count > 0)
 							{
-								if (!dirRmv.Contains(sExchObj))
-									dirRmv.Add(sExchObj);
+								if (!dirRmv.Contains(sPath))
+									dirRmv.Add(sPath);
 							}
 							else
 							{
-								dirRmv.Add(sExchObj);
+								dirRmv.Add(sPath);
 							}
 						}
 						// The 10-second pause keeps the error visible before the run ends.
@@ -878,7 +881,8 @@ namespace Delete.UIControls
 						param[0] = "Deleting Exchange data to PST format";
 						UpdateStatus stat = new UpdateStatus(AddThreadStatus);
 						this.Invoke(stat, param);
-						alist = cRestoreList.ExchangeList;
+						// A copy of the list is walked, as each item is removed from it when done.
+						alist = new ArrayList(cRestoreList.ExchangeList);
 						IEnumerator exchItems = alist.GetEnumerator();
 						while (exchItems.MoveNext())
 						{
@@ -959,9 +963,9 @@ namespace Delete.UIControls
 										hasExchangeRestoreErrors = true;
 									}
 								}
-								// restoreError is shared across items, so once any item fails,
-								// later items are not marked successful here.
-								if (!restoreError)
+								// A failed copy has already removed the item, so an item still
+								// queued has copied all its files.
+								if (cRestoreList.ExchangeList.Contains(sExchObj))
 								{
 									cRestoreList.UpdateExchItems(sExchObj, "Exchange Server Folder Delete Finished Successfully.", 4);
 									object[] param11;
@@ -971,7 +975,6 @@ namespace Delete.UIControls
 									stat21 = new UpdateStatus(AddThreadStatus);
 									this.Invoke(stat21, param11);
 									cRestoreList.RemoveExchangeItem(sExchObj);
-									restoreError = false;
 								}
 							}
 							catch (Exception x)
@@ -984,6 +987,7 @@ namespace Delete.UIControls
 								UpdateStatus stat1 = new UpdateStatus(AddThreadStatus);
 								this.Invoke(stat1, param1);
 								hasExchangeRestoreErrors = true;
+								restoreError = true;
 							}
 						}
 						// The list is re-read only after the loop ends, so this does not affect

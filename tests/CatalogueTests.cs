@@ -1,4 +1,5 @@
 using System.Data;
+using System.IO;
 using System.Windows.Forms;
 using Delete.UIControls;
 using Xunit;
@@ -20,6 +21,19 @@ public class CatalogueTests
             Assert.Equal(@"C:\Docs\a.txt", rows.Select("ID = 1")[0]["OrigName"]);
             Assert.Equal(@"C:\A very long\path\b.txt", rows.Select("ID = 2")[0]["OrigName"]);
             Assert.Equal("Daily", rows.Select("ID = 2")[0]["SetName"]);
+        }
+    }
+
+    [Fact]
+    public void UnreachableSqlServerGivesAnEmptyResultAndHidesThePassword()
+    {
+        using (Client client = new Client("DBType", 1, "DBServer", "127.0.0.1,1", "DBName", "backup", "DBUser", "sa", "DBPass", "Secret-Pass1"))
+        {
+            RestoreUI ui = new RestoreUI(true, "");
+            Manager.LogFile = Path.Combine(client.Folder, "sql.log");
+            Assert.Empty(ui.DeleteQuery().Tables);
+            Assert.Contains("user id=sa;password=********;", client.Log());
+            Assert.DoesNotContain("Secret-Pass1", client.Log());
         }
     }
 
