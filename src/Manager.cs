@@ -515,7 +515,7 @@ namespace Delete.UIControls
                 i = sIn.LastIndexOf('.');
                 if (i >= 0)
                 {
-                    sext = sIn.Substring(i - 3, 3);
+                    sext = sIn.Substring(i + 1);
                 }
             }
             return sext;
@@ -538,8 +538,8 @@ namespace Delete.UIControls
                     i = sIn.LastIndexOf('.');
                     if (i >= 0)
                     {
-                        sDate = sIn.Substring(i - 8, 2) + sIn.Substring(i - 6, 2) + sIn.Substring(i - 12, 4);
-                        sTime = sIn.Substring(i - 4, 2) + sIn.Substring(i - 2, 2);
+                        sDate = sIn.Substring(i - 8, 2) + "/" + sIn.Substring(i - 6, 2) + "/" + sIn.Substring(i - 12, 4);
+                        sTime = sIn.Substring(i - 4, 2) + ":" + sIn.Substring(i - 2, 2);
                         dtTime = Convert.ToDateTime(sDate + " " + sTime);
                     }
                 }
@@ -828,6 +828,7 @@ namespace Delete.UIControls
                                 if (bRestoredBase == true)
                                 {
             cCurrRestore.BasePatchName = AppendBS(strPatchRefPath) + FileNameOnly(sDestFileName);
+                                    sBaseFileRestore = cCurrRestore.BasePatchName;
         }
         else
         {
@@ -1852,8 +1853,8 @@ namespace Delete.UIControls
                     if (iStatus >= 65535)
                     {
                         System.IO.FileInfo f1 = new System.IO.FileInfo(strDest);
-                        // If the status shows finished but the output is not ready yet, iStatus is
-                        // never read again and the loop keeps testing the file.
+                        // If the status shows finished but the output is not ready yet, the loop
+                        // waits a second and reads the status again.
                         if (f1.Exists && (f1.Length > 0 || ((dblBaseOrigSize == 0) || (dblOrigSize == 0))))
                     {
                             System.Threading.Thread.Sleep(1000);
@@ -1884,6 +1885,11 @@ namespace Delete.UIControls
                                     // Not working due to lock.
                                 }
                             }
+                        }
+                        else
+                        {
+                            System.Threading.Thread.Sleep(1000);
+                            iStatus = RestoreUI.PwaGetRunningStatus();
                         }
                     }
                     else
@@ -2253,7 +2259,7 @@ namespace Delete.UIControls
             // A configured restore site wins over the site name decoded from the file name.
             if (sSPRestoreSite != null && sSPRestoreSite != "")
             {
-                strMyArgs = cMinus + "o restore " + cMinus + "url " + cQuote + sSPRestoreSite + cQuote + " " + cMinus + "filename " + cQuote + strFile + cQuote + " " + cMinus + "hostheaderwebapplicationurl" + cQuote + SPRestoreSite + cQuote + " " + cMinus + "overwrite";
+                strMyArgs = cMinus + "o restore " + cMinus + "url " + cQuote + sSPRestoreSite + cQuote + " " + cMinus + "filename " + cQuote + strFile + cQuote + " " + cMinus + "hostheaderwebapplicationurl " + cQuote + SPRestoreSite + cQuote + " " + cMinus + "overwrite";
             }
             else
             {

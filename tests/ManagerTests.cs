@@ -21,6 +21,8 @@ public class ManagerTests
         Assert.Equal("b.tar", Manager.OnlyFileName("b.tar.gz"));
         Assert.Equal(".cfg", Manager.OnlyFileName(".cfg"));
         Assert.Equal("c.txt", Manager.FileNameOnlyFS("/a/b/c.txt"));
+        Assert.Equal("txt", Manager.extFromNewFileName("/daily/a.txt"));
+        Assert.Equal("zqx", Manager.extFromNewFileName("a.zqx"));
     }
 
     [Fact]
