@@ -143,12 +143,13 @@ namespace Delete.UIControls
                             // they finish.
                             if (restorepath.Contains("Exchange Server\\Public Folders"))
                             {
-                                // In this branch the item is logged and reported, but it is
-                                // neither updated nor removed in cRestoreList.
+                                // A false return fails the item and removes it from the list.
                                 if (!exchBackup.startRestore(restorepath, bOverWrite))
                                 {
                                     RestoreUI.UpdateStatus updateInvoker = new RestoreUI.UpdateStatus(this.AddThreadStatus);
                                     this.Invoke(updateInvoker, "Update Failed, " + strPath);
+                                    cRestoreList.UpdateExchItems(strPath, "Exchange Server Folder Delete Failed, Path(" + strPath + ") Reason: " + exchBackup.RestoreErrorMessage, (int)BackupStatus.Failed);
+                                    cRestoreList.RemoveExchangeItem(strPath);
                                     Manager.WriteLog("Exchange Server Folder Delete Failed, Path(" + strPath + ") Reason: " + exchBackup.RestoreErrorMessage, (int)Manager_MessageType.Status_Message);
                                     hasError = true;
                                     hasExchangeRestoreErrors = true;
@@ -169,6 +170,7 @@ namespace Delete.UIControls
                                         hasError = true;
                                         exchBackup.RestoreErrorMessage = "";
                                         exchBackup.hasRestoreErrors = false;
+                                        exchBackup.RestoreRecoverableError = null;
                                         hasExchangeRestoreErrors = true;
                                     }
                                     else if (!b64Bit)
@@ -177,9 +179,9 @@ namespace Delete.UIControls
                                         {
                                             RestoreUI.UpdateStatus updateInvoker = new RestoreUI.UpdateStatus(this.AddThreadStatus);
                                             this.Invoke(updateInvoker, "Update Failed, " + strPath);
-                                            cRestoreList.UpdateExchItems(strPath, "Exchange Server Folder Delete Failed, Path(" + strPath + ") Reason: " + exchBackup.RestoreErrorMessage, (int)BackupStatus.Failed);
+                                            cRestoreList.UpdateExchItems(strPath, "Exchange Server Folder Delete Failed, Path(" + strPath + ") Reason: " + exchBackup.RestoreRecoverableError, (int)BackupStatus.Failed);
                                             cRestoreList.RemoveExchangeItem(strPath);
-                                            Manager.WriteLog("Exchange Server Folder Delete Failed, Path(" + strPath + ") Reason: " + exchBackup.RestoreErrorMessage, (int)Manager_MessageType.Status_Message);
+                                            Manager.WriteLog("Exchange Server Folder Delete Failed, Path(" + strPath + ") Reason: " + exchBackup.RestoreRecoverableError, (int)Manager_MessageType.Status_Message);
                                             hasError = true;
                                             exchBackup.RestoreErrorMessage = "";
                                             exchBackup.hasRestoreErrors = false;
@@ -245,6 +247,7 @@ namespace Delete.UIControls
                             }
                             else
                             {
+                                bItemAborted = false;
                                 exchBackup.initiateRestore(restorepath, bOverWrite);
                                 // This loop polls the session's flags without waiting between
                                 // checks. It ends when isRestoreRunning turns false.
@@ -274,8 +277,7 @@ namespace Delete.UIControls
                                         exchBackup.hasRestoreErrors = false;
                                         // Marks that this failure was already reported, so the
                                         // "Not Reported" branch below does not report it again.
-                                        // Nothing in this method resets the flag, so it stays set
-                                        // for every later item.
+                                        // It is reset for each item.
                                         bItemAborted = true;
                                         hasExchangeRestoreErrors = true;
                                     }
@@ -380,6 +382,7 @@ namespace Delete.UIControls
                             RestoreUI.UpdateStatus uInvoker = new RestoreUI.UpdateStatus(this.AddThreadStatus);
                             this.Invoke(uInvoker, "ERROR in Updating Exchange Objects,Error: " + ex.Message);
                             hasExchangeRestoreErrors = true;
+                            hasError = true;
                         }
 
                         // The list is fetched again because RemoveExchangeItem changed it.
@@ -395,23 +398,24 @@ namespace Delete.UIControls
                     RestoreUI.UpdateStatus clientInvoker = new RestoreUI.UpdateStatus(this.AddThreadStatus);
                     this.Invoke(clientInvoker, "Error: " + exchBackup.SessionError);
                     hasError = true;
-                    ArrayList temp1 = cRestoreList.ExchangeList;
-                    // On login failure, every queued item is marked Failed and removed. Its list
-                    // entry, not the combined staging path, is queued for deletion.
+                    ArrayList temp1 = new ArrayList(cRestoreList.ExchangeList);
+                    // On login failure, every queued item is marked Failed and removed (from the
+                    // list, so a copy is walked). Its staging folder is queued for deletion.
                     foreach (string strPath in temp1)
                     {
                         cRestoreList.UpdateExchItems(strPath, "Exchange Server Login Failed", (int)BackupStatus.Failed);
                         cRestoreList.RemoveExchangeItem(strPath);
+                        string restorepath = Path.Combine(Manager.AppendBS(Manager.RefPath) + "Exchange Server", strPath);
                         if (deleteExchItems.Count > 0)
                         {
-                            if (!deleteExchItems.Contains(strPath))
+                            if (!deleteExchItems.Contains(restorepath))
                             {
-                                deleteExchItems.Add(strPath);
+                                deleteExchItems.Add(restorepath);
                             }
                         }
                         else
                         {
-                            deleteExchItems.Add(strPath);
+                            deleteExchItems.Add(restorepath);
                         }
                     }
                     // The worker waits ten seconds after a login failure before cleaning up and
@@ -536,12 +540,13 @@ namespace Delete.UIControls
                         {
                             if (restorepath.Contains("Exchange Server\\Public Folders"))
                             {
-                                // A false return only logs and reports the failure. The item stays
-                                // in cRestoreList.
+                                // A false return fails the item and removes it from the list.
                                 if (!exchBackup.startRestore(restorepath, bOverWrite))
                                 {
                                     RestoreUI.UpdateStatus updateInvoker = new RestoreUI.UpdateStatus(this.AddThreadStatus);
                                     this.Invoke(updateInvoker, "Update Failed, " + strPath);
+                                    cRestoreList.UpdateExchItems(strPath, "Exchange Server Folder Delete Failed, Path(" + strPath + ") Reason: " + exchBackup.RestoreErrorMessage, (int)BackupStatus.Failed);
+                                    cRestoreList.RemoveExchangeItem(strPath);
                                     Manager.WriteLog("Exchange Server Folder Delete Failed, Path(" + strPath + ") Reason: " + exchBackup.RestoreErrorMessage, (int)Manager_MessageType.Status_Message);
                                     hasError = true;
                                     hasExchangeRestoreErrors = true;
@@ -605,6 +610,7 @@ namespace Delete.UIControls
                             }
                             else
                             {
+                                bItemAborted = false;
                                 exchBackup.initiateRestore(restorepath, bOverWrite);
                                 while (exchBackup.isRestoreRunning)
                                 {
@@ -630,7 +636,7 @@ namespace Delete.UIControls
                                         exchBackup.hasRestoreErrors = false;
                                         exchBackup.RestoreRecoverableError = null;
                                         // Suppresses the duplicate "Not Reported" failure below.
-                                        // Nothing in this method resets it for later items.
+                                        // It is reset for each item.
                                         bItemAborted = true;
                                         hasExchangeRestoreErrors = true;
                                     }
@@ -706,6 +712,7 @@ namespace Delete.UIControls
                             RestoreUI.UpdateStatus uInvoker = new RestoreUI.UpdateStatus(this.AddThreadStatus);
                             this.Invoke(uInvoker, "ERROR in Updating Exchange Objects,Error: " + ex.Message);
                             hasExchangeRestoreErrors = true;
+                            hasError = true;
                         }
                         // The list is fetched again because the item was removed while it was
                         // being processed.
@@ -720,10 +727,10 @@ namespace Delete.UIControls
                         this.Invoke(clientInvoker, "Error: " + exchBackup.SessionError);
                     hasError = true;
                     ArrayList temp = cRestoreList.ExchangeList;
-                    // The queued list itself becomes the deletion list, so the placeholder is not
-                    // included and each entry is the list entry rather than a staging path. The
-                    // entries are read after RemoveAllExchangeItems runs.
-                    deleteExchItems = temp;
+                    // The staging folders of the queued items are added to the deletion list
+                    // before RemoveAllExchangeItems empties the queue.
+                    foreach (string strPath in temp)
+                        deleteExchItems.Add(Path.Combine(Manager.AppendBS(Manager.RefPath) + "Exchange Server", strPath));
                     cRestoreList.UpdateAllExchItems("Exchange Server Login Failed", (int)BackupStatus.Failed);
                     cRestoreList.RemoveAllExchangeItems();
                 }

@@ -45,9 +45,9 @@ namespace Delete.UIControls
                 RegistryKey colRegKey_LM = Registry.LocalMachine;
                 RegistryKey objRegKey_Excg = colRegKey_LM.OpenSubKey("Software\\FennoVik, Inc.\\Remote Backup\\Plugins\\Exchange Server");
 
-                // Any missing registry value throws on ToString and lands in the empty catch.
-                // Values read before that point are kept, and the rest keep their defaults, so a
-                // partial read still goes on to attempt the connection.
+                // Any missing registry value throws on ToString and lands in the catch, which logs
+                // it. Values read before that point are kept, and the rest keep their defaults, so
+                // a partial read still goes on to attempt the connection.
                 try
                 {
                     exchServer = objRegKey_Excg.GetValue("Domain").ToString();
@@ -74,9 +74,9 @@ namespace Delete.UIControls
                         overWriteData = true;
                     }
                 }
-                catch (Exception)
+                catch (Exception ex)
                 {
-
+                    Manager.WriteLog("ERROR in reading Exchange Server Connection parameters: " + ex.Message, 0);
                 }
                 try
                 {
@@ -134,6 +134,8 @@ namespace Delete.UIControls
                                 if (!exchBackup.startRestore(exchvpath, overWriteData))
                                 {
                                     this.Invoke(new UpdateStatus(AddThreadStatus), new object[] { "Update Failed, " + exchItem });
+                                    cRestoreList.UpdateExchItems(exchItem, "Exchange Server Folder Delete Failed, Path(" + exchItem + ") Reason: " + exchBackup.RestoreErrorMessage, 5);
+                                    cRestoreList.RemoveExchangeItem(exchItem);
                                     Manager.WriteLog("Exchange Server Folder Delete Failed, Path(" + exchItem + ") Reason: " + exchBackup.RestoreErrorMessage, 0);
                                     bexchError = true;
                                     hasExchangeRestoreErrors = true;
@@ -183,6 +185,7 @@ namespace Delete.UIControls
                             }
                             else
                             {
+                                findError = false;
                                 exchBackup.initiateRestore(exchvpath, overWriteData);
                                 // Busy-polls until the client reports it is done. Cancellation is
                                 // only noticed here, and it returns at once without the local
@@ -197,7 +200,7 @@ namespace Delete.UIControls
                                     }
                                     // The error flag is cleared after it is reported, so one
                                     // failure is logged once rather than on every poll. findError
-                                    // records that it was already reported.
+                                    // records that this item's failure was already reported.
                                     if (exchBackup.hasRestoreErrors)
                                     {
                                         cRestoreList.UpdateExchItems(exchItem, "Exchange Server Folder Delete Failed, Path(" + exchItem + ") Reason: " + exchBackup.RestoreErrorMessage, 5);
@@ -265,6 +268,7 @@ namespace Delete.UIControls
                             cRestoreList.RemoveExchangeItem(exchItem);
                             this.Invoke(new UpdateStatus(AddThreadStatus), new object[] { "ERROR in Updating Exchange Objects,Error: " + e.Message });
                             hasExchangeRestoreErrors = true;
+                            bexchError = true;
                         }
                         // Items are removed from the list while it is being processed. Re-reading
                         // it and starting a fresh enumerator avoids iterating a collection that
@@ -280,9 +284,10 @@ namespace Delete.UIControls
                     bexchError = true;
                                     
                     exchItems = cRestoreList.ExchangeList;
-                    // On login failure, the whole pending list replaces the cleanup list before
-                    // every item is marked failed and removed.
-                    delItems = exchItems;
+                    // On login failure, the folders of the whole pending list are queued for
+                    // cleanup before every item is marked failed and removed.
+                    foreach (string exchItem in exchItems)
+                        delItems.Add(Path.Combine(Manager.AppendBS(Manager.RefPath) + @"Exchange Server", exchItem));
                     cRestoreList.UpdateAllExchItems("Exchange Server Login Failed", 5);
                     cRestoreList.RemoveAllExchangeItems();
 
