@@ -20,7 +20,7 @@ namespace Delete.UIControls
 			string sFlag = null;
 			try
 			{
-				// An empty machine name makes OpenRemoteBaseKey open the local HKLM hive. If the
+				// The local HKLM hive is opened. If the
 				// Settings key is missing, the null dereference below lands in the outer catch and
 				// the method returns false.
 				Microsoft.Win32.RegistryKey masterKey = Microsoft.Win32.Registry.LocalMachine;

@@ -52,7 +52,7 @@ namespace Delete.UIControls
             }
 
             LoadSwitchDeleteSettings();
-            // This opens HKLM on the local machine, because the remote machine name is empty. If
+            // This opens HKLM on the local machine. If
             // the settings key is missing, regKey is null and the try blocks below fall back to
             // their defaults.
             Microsoft.Win32.RegistryKey reg =

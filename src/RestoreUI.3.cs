@@ -41,7 +41,7 @@ namespace Delete.UIControls
                      {
                         
                          this.strRedirect = this.fldrRestore.SelectedPath;
-                         // The setting is written with a blank machine name, which opens the local
+                         // The setting is written to the local machine's
                          // registry. Any failure to open the key or write the value is swallowed,
                          // so the folder applies to this session only.
                          Microsoft.Win32.RegistryKey regBase = Microsoft.Win32.Registry.LocalMachine;

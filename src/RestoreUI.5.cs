@@ -43,7 +43,7 @@ namespace Delete.UIControls
             deleteExchItems.Add(" ");
             if (cRestoreList.ExchRestoreCount() > 0)
             {
-                // An empty machine name opens the local machine's HKLM hive.
+                // The local machine's HKLM hive is opened.
                 RegistryKey key = Registry.LocalMachine;
                 RegistryKey Exchangekey = key.OpenSubKey("Software\\FennoVik, Inc.\\Remote Backup\\Plugins\\Exchange Server");
 
