@@ -881,7 +881,7 @@ namespace Delete.UIControls
         }
 
         strPatchDestPath = AppendBS(strPatchDestPath) + sNewFileName;
-                            bool bter = false;
+                            bool bPatchApplied = false;
         try
         {
                                 double baseOrigSize;
@@ -891,7 +891,7 @@ namespace Delete.UIControls
                                     baseOrigSize = cCurrRestore.bOrigSize;
             else
                 baseOrigSize = 0;
-                    bter = ApplyPatch(sBaseFileRestore, sRestoredPatchOrFullBackup, strPatchDestPath, cCurrRestore.OrigSize, baseOrigSize);
+                    bPatchApplied = ApplyPatch(sBaseFileRestore, sRestoredPatchOrFullBackup, strPatchDestPath, cCurrRestore.OrigSize, baseOrigSize);
 
                 }
         catch (Exception excp)
@@ -922,7 +922,7 @@ namespace Delete.UIControls
             }
         }
 
-        if (bter)
+        if (bPatchApplied)
         {
         cCurrRestore.SubStatus = "BitBackup update finished successfully.";
         }
@@ -1263,8 +1263,7 @@ namespace Delete.UIControls
 
             string strZipFileName = "";
 
-            char cC1 = (char)219;
-            string s_178 = cC1.ToString();
+            string strUnicodeSubChar = ((char)219).ToString();
 
             if (bBase == true)
                 cRest.SubStatus = "Decrypting Base File...";
@@ -1491,12 +1490,10 @@ namespace Delete.UIControls
             }
 
 
-            string strUnicodeSubChar = s_178;
-
-            // This takes the first branch when the key ends with the marker character in s_178 or
-            // contains any character above 125, or when the original size is over 4294967296 bytes
-            // (2^32, 4 GiB). In those cases the archive goes through the cCryptoSys unzip
-            // routines, and the Xceed path is kept as the fallback in the catch.
+            // This takes the first branch when the key ends with the marker character in
+            // strUnicodeSubChar or contains any character above 125, or when the original size is
+            // over 4294967296 bytes (2^32, 4 GiB). In those cases the archive goes through the
+            // cCryptoSys unzip routines, and the Xceed path is kept as the fallback in the catch.
             if (DecKey.EndsWith(strUnicodeSubChar) || HasUnicodeChar(DecKey) || cRest.OrigSize > 4294967296)
             {
                 try
@@ -2645,32 +2642,30 @@ namespace Delete.UIControls
         public static string getRegistryKey(string strType, string strRegPath, string strKey, string strDefaultValue)
     {
         RegistryKey regKey = null;
-        RegistryKey cachKey = null;
-        Object SQLObjectPath;
-        string strIPAddress = null;
+        RegistryKey hiveKey = null;
+        string strValue = null;
         try
         {
             if (strType == "Local Machine")
             {
-                cachKey = Registry.LocalMachine;
+                hiveKey = Registry.LocalMachine;
             }
 
-            regKey = cachKey.OpenSubKey(strRegPath);
+            regKey = hiveKey.OpenSubKey(strRegPath);
             if (regKey != null)
             {
-                SQLObjectPath = regKey.GetValue(strKey, null);
-                strIPAddress = Convert.ToString(SQLObjectPath);
+                strValue = Convert.ToString(regKey.GetValue(strKey, null));
             }
         }
         catch (Exception)
         {
-            strIPAddress = null;
+            strValue = null;
         }
-        if (strIPAddress == null)
+        if (strValue == null)
         {
-            strIPAddress = strDefaultValue;
+            strValue = strDefaultValue;
         }
-        return strIPAddress;
+        return strValue;
     }
 
         /// <summary>

@@ -879,7 +879,7 @@ namespace Delete.UIControls
                                 // Plugin data always goes to its original location, so the user
                                 // must confirm when a redirect is set and plugin files are
                                 // selected.
-                                if (!sVM && !sHV && strRedirect != "" && strRedirect != null && (intPluginFiles > 0))
+                                if (!bVM && !bHV && strRedirect != "" && strRedirect != null && (intPluginFiles > 0))
                                 {
                                     if (DialogResult.No == MessageBox.Show("Plugin Files(System State, Active Directory, SQL Server, Exchange Server, SharePoint) will always be deleted from the Original Location. Do you wish to continue?.", "Plugin Delete", MessageBoxButtons.YesNo, MessageBoxIcon.Question))
                                     {

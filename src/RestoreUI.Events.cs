@@ -395,11 +395,11 @@ namespace Delete.UIControls
                                 }
                                 if (cRest.PatchName == "VMBackup")
                                 {
-                                    sVM = true;
+                                    bVM = true;
                                 }
                                 if (cRest.PatchName == "Hyperv")
                                 {
-                                    sHV = true;
+                                    bHV = true;
                                 }
                                 cRestoreList.Add(cRest);
 

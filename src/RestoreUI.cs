@@ -124,8 +124,8 @@ namespace Delete.UIControls
         private bool bExchRestoreinProgress;
         private SelectInfoEventArgs cSelect;
         
-        bool sVM;
-        bool sHV;
+        bool bVM;
+        bool bHV;
         public cRestore cRest = new cRestore();
         bool bUpdateAllItemRunning;
 

@@ -4210,7 +4210,7 @@ namespace Delete.UIControls
         public bool getStatusForDeleteCatalog(string strBackupLocation, string fName, string sExtension, string sSubFolder, string strStoreName, long lngSetID)
         {
             Manager.WriteLog("CALLING getStatusForDeleteCatalog()...");
-            bool statusObj = true;
+            bool bStatus = true;
             try
             {
                 lngLongPathID = 0; //Default to 0
@@ -4226,48 +4226,48 @@ namespace Delete.UIControls
                     // deleted.
                     if (strDetectBackupLocation == "0100")
                     {
-                        statusObj = true;
+                        bStatus = true;
                     }
                     else
                     {
-                        strbldr[1] = Convert.ToChar('0');
+                        strbldr[1] = '0';
                         strDetectBackupLocation = strbldr.ToString();
-                        statusObj = false;
+                        bStatus = false;
                     }
                 }
                 else if (strBackupLocation == "Cloud")
                 {
                     if (strDetectBackupLocation == "0010")
                     {
-                        statusObj = true;
+                        bStatus = true;
                     }
                     else
                     {
-                        strbldr[2] = Convert.ToChar('0');
+                        strbldr[2] = '0';
                         strDetectBackupLocation = strbldr.ToString();
-                        statusObj = false;
+                        bStatus = false;
                     }
                 }
                 else if (strBackupLocation == "Server")
                 {
                     if (strDetectBackupLocation == "1000")
                     {
-                        statusObj = true;
+                        bStatus = true;
                     }
                     else
                     {
-                        strbldr[0] = Convert.ToChar('0');
+                        strbldr[0] = '0';
                         strDetectBackupLocation = strbldr.ToString();
-                        statusObj = false;
+                        bStatus = false;
                     }
                 }
                 else
                 {
                     // Any other location value, such as "All", allows the delete without updating
                     // the row.
-                    statusObj = true;
+                    bStatus = true;
                 }
-                if (!statusObj)
+                if (!bStatus)
                 {
                     string strQueryForUpdate = "";
                     if (Manager.DBType == 0)
@@ -4357,7 +4357,7 @@ namespace Delete.UIControls
                         }
                     }
                 }
-                return statusObj;
+                return bStatus;
             }
             catch (Exception ex)
             {
