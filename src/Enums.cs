@@ -53,6 +53,6 @@ namespace Delete.UIControls
 	/// </summary>
 	public enum Manager_MessageType
 	{
-		Status_Message = 0
+		Status_Message = (int)Manager.Log_Level.Log_Standard
 	}
 }

@@ -85,8 +85,8 @@ namespace Delete.UIControls
         /// </summary>
         public static class LogFileFlag
         {
-            public const int General = 0;
-            public const int Debug = 3;
+            public const int General = (int)Log_Level.Log_Standard;
+            public const int Debug = (int)Log_Level.Log_Trace;
         }
         private static string strIsDevLog = String.Empty;
 
@@ -648,7 +648,7 @@ namespace Delete.UIControls
                 e.TargetItem.Attributes &= ~FileAttributes.ReadOnly;
                 e.Action = ItemExceptionAction.Retry;
             }
-            WriteLog("ERROR in decompress - ItemException, Exception: " + e.Exception.ToString() + ", Error: " + e.UserData.ToString(), 0);
+            WriteLog("ERROR in decompress - ItemException, Exception: " + e.Exception.ToString() + ", Error: " + e.UserData.ToString(), (int)Log_Level.Log_Standard);
         }
 
     public void ProcessRestore (object obj)
@@ -670,7 +670,7 @@ namespace Delete.UIControls
             bool bNotVSSDir = true;
             try
         {
-        WriteLog("Extracting File, " + cCurrRestore.FileName, 2);
+        WriteLog("Extracting File, " + cCurrRestore.FileName, (int)Log_Level.Log_Verbose);
         // With no destination override, the file goes back to its original folder, and the unzip
         // root is the drive part of the name (for example "C:\"). Otherwise the name minus its
         // first three characters is placed under DestPath.
@@ -707,7 +707,7 @@ namespace Delete.UIControls
         {
         if (cCurrRestore.bBaseExists == true)
         {
-        WriteLog("Base File available in local directory, " + cCurrRestore.BasePatchName, 2);
+        WriteLog("Base File available in local directory, " + cCurrRestore.BasePatchName, (int)Log_Level.Log_Verbose);
 
                         try
         {
@@ -734,7 +734,7 @@ namespace Delete.UIControls
         }
         catch (Exception excp)
         {
-            WriteLog("ERROR in moving base file, " + excp.Message, 0);
+            WriteLog("ERROR in moving base file, " + excp.Message, (int)Log_Level.Log_Standard);
                         }
                         bDecomLocalFile = true;
 
@@ -760,7 +760,7 @@ namespace Delete.UIControls
         }
         catch (Exception ex)
         {
-            WriteLog("ERROR in deleting file, " + ex.Message, 0);
+            WriteLog("ERROR in deleting file, " + ex.Message, (int)Log_Level.Log_Standard);
         }
         }
         if (b)
@@ -845,7 +845,7 @@ namespace Delete.UIControls
         }
         catch (Exception excp)
         {
-            WriteLog("ERROR in deleting file, " + excp.Message, 0);
+            WriteLog("ERROR in deleting file, " + excp.Message, (int)Log_Level.Log_Standard);
                             }
                             if (b)
                             {
@@ -896,7 +896,7 @@ namespace Delete.UIControls
                 }
         catch (Exception excp)
         {
-            WriteLog("ERROR in applying patch, " + excp.Message, 0);
+            WriteLog("ERROR in applying patch, " + excp.Message, (int)Log_Level.Log_Standard);
         }
         // These deletions repeat the cleanup in ApplyPatch. That cleanup can fail on a lock, and
         // this is a second attempt after the engine has finished.
@@ -973,7 +973,7 @@ namespace Delete.UIControls
         }
         catch (Exception exCty)
         {
-        WriteLog("ERROR in System State delete, " + exCty.Message, 0);
+        WriteLog("ERROR in System State delete, " + exCty.Message, (int)Log_Level.Log_Standard);
         }
         }
 
@@ -986,7 +986,7 @@ namespace Delete.UIControls
         catch (Exception exCty)
         {
 
-        WriteLog("ERROR in Active Directory delete, " + exCty.Message, 0);
+        WriteLog("ERROR in Active Directory delete, " + exCty.Message, (int)Log_Level.Log_Standard);
         }
         }
         else if (cCurrRestore.PlugIn == "Active Directory(VSS)" || cCurrRestore.PlugIn == "Exchange Server(VSS)" || cCurrRestore.PlugIn == "Exchange Server-Database Level")
@@ -1012,7 +1012,7 @@ namespace Delete.UIControls
         catch (Exception exCty)
         {
 
-        WriteLog("ERROR in VSS delete, " + exCty.Message, 0);
+        WriteLog("ERROR in VSS delete, " + exCty.Message, (int)Log_Level.Log_Standard);
         }
         }
         else if (cCurrRestore.PlugIn == "SQL Server")
@@ -1025,7 +1025,7 @@ namespace Delete.UIControls
         catch (Exception exCty)
         {
 
-        WriteLog("ERROR in SQL delete, " + exCty.Message, 0);
+        WriteLog("ERROR in SQL delete, " + exCty.Message, (int)Log_Level.Log_Standard);
         }
         }
         else if (cCurrRestore.PlugIn == "SharePoint")
@@ -1102,7 +1102,7 @@ namespace Delete.UIControls
         catch (Exception excp)
         {
         cCurrRestore.ExtractinProgress = false;
-        WriteLog("ERROR in ProcessDelete - Error Routine. Error: " + excp.Message + " File Delete Status: " + cCurrRestore.Status.ToString(), 0);
+        WriteLog("ERROR in ProcessDelete - Error Routine. Error: " + excp.Message + " File Delete Status: " + cCurrRestore.Status.ToString(), (int)Log_Level.Log_Standard);
 
         // Counters are updated only when the item had not yet reached a final status, so an
         // exception after the normal update does not count the item twice.
@@ -1122,7 +1122,7 @@ namespace Delete.UIControls
             }
         }
 
-            WriteLog("ERROR in ProcessDelete - Error Routine End", 0);
+            WriteLog("ERROR in ProcessDelete - Error Routine End", (int)Log_Level.Log_Standard);
         }
     }
 
@@ -1772,7 +1772,7 @@ namespace Delete.UIControls
             }
             catch (Exception eX)
             {
-                WriteLog("ERROR in ConvertSpWebsite, Error: " + eX.Message, 0);
+                WriteLog("ERROR in ConvertSpWebsite, Error: " + eX.Message, (int)Log_Level.Log_Standard);
             }
             return strRet;
         }
@@ -2339,7 +2339,7 @@ namespace Delete.UIControls
         // unchanged.
         if (strLogArgs != null && !String.IsNullOrEmpty(sSPSqlPassword))
             strLogArgs = strLogArgs.Replace(cQuote + sSPSqlPassword + cQuote, cQuote + "********" + cQuote);
-        WriteLog("SharePoint Delete Command Log " + sStsAdmTool + " " + strLogArgs, 0);
+        WriteLog("SharePoint Delete Command Log " + sStsAdmTool + " " + strLogArgs, (int)Log_Level.Log_Standard);
         myprocess.StartInfo.FileName = sStsAdmTool;
         myprocess.StartInfo.Arguments = strMyArgs;
             if (!bInteract)
@@ -2630,7 +2630,7 @@ namespace Delete.UIControls
         }
         catch (Exception excp)
         {
-            WriteLog("ERROR in detecting SharePoint, Error: " + excp.Message, 0);
+            WriteLog("ERROR in detecting SharePoint, Error: " + excp.Message, (int)Log_Level.Log_Standard);
         }
         return bRet;
     }

@@ -334,20 +334,20 @@ namespace Delete.UIControls
 
 					// DBType 1 means SQL Server. Other values fall to the Access path, and only 0
 					// gets an OLE DB string.
-					if (intDBType == 1)
+					if (intDBType == (int)DBTypes.DB_Provider_ODBC)
 					{
-						Manager.WriteLog("SQL Instance - " + sDBServer,3);
-						Manager.WriteLog("Database  - " + sDBDatabase,3);
-						Manager.WriteLog("Database UserName - " + sDBUser,3);
+						Manager.WriteLog("SQL Instance - " + sDBServer,(int)Manager.Log_Level.Log_Trace);
+						Manager.WriteLog("Database  - " + sDBDatabase,(int)Manager.Log_Level.Log_Trace);
+						Manager.WriteLog("Database UserName - " + sDBUser,(int)Manager.Log_Level.Log_Trace);
 						// The password is masked in the log. Only its presence is recorded.
-						Manager.WriteLog("Database Password - " + (string.IsNullOrEmpty(sDBPass) ? "" : "********"),3);
+						Manager.WriteLog("Database Password - " + (string.IsNullOrEmpty(sDBPass) ? "" : "********"),(int)Manager.Log_Level.Log_Trace);
 					}
 					else
 					{
-						Manager.WriteLog("Database Path  - " + _DBPath,3);
+						Manager.WriteLog("Database Path  - " + _DBPath,(int)Manager.Log_Level.Log_Trace);
 					}
 
-					if (Manager.DBType == 1) //or the new SQL Server
+					if (Manager.DBType == (int)DBTypes.DB_Provider_ODBC) //or the new SQL Server
 					{
 						Manager.WriteLog("STEP 1");
 						this._ConnString = "Data Source=" + sDBServer + ";Initial Catalog=" + sDBDatabase + ";Integrated Security=SSPI;";
@@ -364,7 +364,7 @@ namespace Delete.UIControls
 						if (_DBPath == null)
 						{	_DBPath = @"C:\Program Files\Remote Backup\backup.mdb";
 						}
-						if (intDBType == 0)
+						if (intDBType == (int)DBTypes.DB_Provider_OLEDB)
 						{	this._ConnString = @"Provider=Microsoft.Jet.OLEDB.4.0;User ID=Admin;Data Source=" + _DBPath;
 						}
 					}
@@ -381,7 +381,7 @@ namespace Delete.UIControls
 					{
 						_DBPath = @"C:\Program Files\Remote Backup\backup.mdb";
 					}
-					if (intDBType == 0)
+					if (intDBType == (int)DBTypes.DB_Provider_OLEDB)
 					{
 						_ConnString = @"Provider=Microsoft.Jet.OLEDB.4.0;User ID=Admin;Data Source=" + _DBPath;
 					}
@@ -390,13 +390,13 @@ namespace Delete.UIControls
 				Manager.WriteLog("ConnString - " + (string.IsNullOrEmpty(sDBPass) ? _ConnString.ToString() : _ConnString.Replace(sDBPass, "********")));
 				// oleDB or sqlConn is opened for the lifetime of the control. DeleteQuery opens
 				// its own connection per call.
-				if (Manager.DBType == 0) //MSACCESS DB
+				if (Manager.DBType == (int)DBTypes.DB_Provider_OLEDB) //MSACCESS DB
 				{
 					oleDB = new OleDbConnection(_ConnString);
 					oleDB.Open();
 					Manager.WriteLog("oleDB opened.");
 				}
-				else if (Manager.DBType == 1)
+				else if (Manager.DBType == (int)DBTypes.DB_Provider_ODBC)
 				{
 					sqlConn = new SqlConnection(_ConnString);
 					sqlConn.Open();
@@ -429,12 +429,12 @@ namespace Delete.UIControls
 			strBaseQuery = "SELECT [Catalog].ID, [Catalog].DateStamp, [Catalog].SetNameID, [Catalog].Extension, [Catalog].[File], " +
 				"[Catalog].[Restore], [Catalog].Status, [Catalog].Attributes, [Catalog].Filename, " +
 				"[Catalog].StoreMethod, [Catalog].StoreName, [Catalog].LongPathID, [Catalog].OrigSize, [Catalog].PrepSize, [Catalog].TrfResult, " +
-                "[Catalog].PrepResult, [Catalog].Patch, [Catalog].FullPFolder, LongPaths.LongPath, " + (Manager.DBType == 1 ? "ISNULL([LongPath],[Filename])" : "IIf(IsNull([LongPath]),[Filename],[LongPath])") + " AS OrigName, SetNames.Name AS SetName, " +
+                "[Catalog].PrepResult, [Catalog].Patch, [Catalog].FullPFolder, LongPaths.LongPath, " + (Manager.DBType == (int)DBTypes.DB_Provider_ODBC ? "ISNULL([LongPath],[Filename])" : "IIf(IsNull([LongPath]),[Filename],[LongPath])") + " AS OrigName, SetNames.Name AS SetName, " +
                 "[Catalog].SubFolder, [Catalog].EncryptMethod, [Catalog].Plugin, [Catalog].ModifiedDate, [Catalog].PatchName, " +
                 "[Catalog].DependentFolder " +
 				"FROM SetNames INNER JOIN (LongPaths RIGHT JOIN [Catalog] ON LongPaths.PathID = [Catalog].LongPathID) ON SetNames.ID = [Catalog].SetNameID " +
-				"Where [Catalog].[Delete]=" + (Manager.DBType == 1 ? "1" : "-1");
-			if (Manager.DBType == 0)
+				"Where [Catalog].[Delete]=" + (Manager.DBType == (int)DBTypes.DB_Provider_ODBC ? "1" : "-1");
+			if (Manager.DBType == (int)DBTypes.DB_Provider_OLEDB)
 			{
 				try
 				{
@@ -454,7 +454,7 @@ namespace Delete.UIControls
 				}
 				catch (Exception) { oleDB.Close(); }
 			}
-			else if (Manager.DBType == 1)
+			else if (Manager.DBType == (int)DBTypes.DB_Provider_ODBC)
 			{
 				try
 				{
@@ -552,12 +552,12 @@ namespace Delete.UIControls
 					// The 2010 check takes priority over the 64Bit flag.
 					if (isE2010) //Exchange 2010 restore - RBExchange2010 dll.
 					{
-						Manager.WriteLog("Exchange 2010 detected", 0);
+						Manager.WriteLog("Exchange 2010 detected", (int)Manager.Log_Level.Log_Standard);
 						RestoreExch2010();
 					}
 					else if (bIs2003) //Exchange 2007 restore - RemoteExchClient dll.
 					{
-						Manager.WriteLog("Exchange 2007 detected", 0);
+						Manager.WriteLog("Exchange 2007 detected", (int)Manager.Log_Level.Log_Standard);
 						RemoteExchClient.ExchangeClient exchClient = new RemoteExchClient.ExchangeClient();
 						RestoreExchange(exchClient);
 					}
@@ -569,7 +569,7 @@ namespace Delete.UIControls
 				}
 				catch (Exception x)
 				{
-					Manager.WriteLog("ERROR in Exchange Delete: " + x.Message, 0);
+					Manager.WriteLog("ERROR in Exchange Delete: " + x.Message, (int)Manager.Log_Level.Log_Standard);
 				}
 			}//count>0
 			bExchRestoreinProgress = false;
@@ -610,7 +610,7 @@ namespace Delete.UIControls
 				}
 				catch (Exception x)
 				{
-					Manager.WriteLog("ERROR in creating Exchange Session: " + x.Message, 0);
+					Manager.WriteLog("ERROR in creating Exchange Session: " + x.Message, (int)Manager.Log_Level.Log_Standard);
 					object[] param = new object[1];
 					param[0] = "Error: " + x.Message;
 					UpdateStatus stat = new UpdateStatus(AddThreadStatus);
@@ -644,7 +644,7 @@ namespace Delete.UIControls
 					}
 					catch (Exception ex)
 					{
-						Manager.WriteLog("ERROR in reading Exchange Server Connection parameters: " + ex.Message, 0);
+						Manager.WriteLog("ERROR in reading Exchange Server Connection parameters: " + ex.Message, (int)Manager.Log_Level.Log_Standard);
 					}
 
 
@@ -675,7 +675,7 @@ namespace Delete.UIControls
 							else
 							{
 								gExch2010Connected = false;
-								Manager.WriteLog("\n Error connecting to Exchange 2010: " + rExch2010.Messages(), 0);
+								Manager.WriteLog("\n Error connecting to Exchange 2010: " + rExch2010.Messages(), (int)Manager.Log_Level.Log_Standard);
 								object[] param1 = new object[1];
 								param1[0] = "Error connecting to Exchange Server";
 								UpdateStatus stat1 = new UpdateStatus(AddThreadStatus);
@@ -688,7 +688,7 @@ namespace Delete.UIControls
 					}
 					catch (Exception x)
 					{
-						Manager.WriteLog("\n Error: " + x.Message, 0);
+						Manager.WriteLog("\n Error: " + x.Message, (int)Manager.Log_Level.Log_Standard);
 						object[] param = new object[1];
 						param[0] = "Error: " + x.Message;
 						UpdateStatus stat = new UpdateStatus(AddThreadStatus);
@@ -707,11 +707,11 @@ namespace Delete.UIControls
 						while (exchItems.MoveNext())
 						{
 							string sExchObj = (string)exchItems.Current;
-							Manager.WriteLog("Delete Exchange Item " + sExchObj, 0);
+							Manager.WriteLog("Delete Exchange Item " + sExchObj, (int)Manager.Log_Level.Log_Standard);
 							// For an item "Mailbox1", the files are read from <RefPath>\Exchange
 							// Server\Mailbox1.
 							String sPath = System.IO.Path.Combine(Manager.AppendBS(Manager.RefPath) + "Exchange Server", sExchObj);    
-							Manager.WriteLog("Item path: " + sPath,0); 
+							Manager.WriteLog("Item path: " + sPath,(int)Manager.Log_Level.Log_Standard); 
 							object[] param = new object[1];
 							param[0] = "Updating " + sExchObj;
 							UpdateStatus stat = new UpdateStatus(AddThreadStatus);
@@ -744,7 +744,7 @@ namespace Delete.UIControls
 
 										if (rExch2010.hasRestoreErrors)
 										{
-											cRestoreList.UpdateExchItems(sExchObj, "Exchange Server Folder Delete Failed, Path(" + sExchObj + ") Reason: " + rExch2010.sessionerror(), 5);
+											cRestoreList.UpdateExchItems(sExchObj, "Exchange Server Folder Delete Failed, Path(" + sExchObj + ") Reason: " + rExch2010.sessionerror(), (int)BackupStatus.Failed);
 											object[] param1;
 											param1 = new object[1];
 											param1[0] = "Update Failed, " + sExchObj;
@@ -752,7 +752,7 @@ namespace Delete.UIControls
 											stat2 = new UpdateStatus(AddThreadStatus);
 											this.Invoke(stat2, param1);
 											cRestoreList.RemoveExchangeItem(sExchObj);
-											Manager.WriteLog("Exchange Server Folder Delete Failed, Path(" + sExchObj + ") Reason: " + rExch2010.sessionerror(), 0);
+											Manager.WriteLog("Exchange Server Folder Delete Failed, Path(" + sExchObj + ") Reason: " + rExch2010.sessionerror(), (int)Manager.Log_Level.Log_Standard);
 											restoreError = true;
 											// The session error flag is reset so the same error is
 											// reported only once per occurrence.
@@ -765,7 +765,7 @@ namespace Delete.UIControls
 								// it reflects the session state after the last file.
 								if (rExch2010.isRestoreSucessful())
 								{
-									cRestoreList.UpdateExchItems(sExchObj, "Exchange Server Folder Delete Finished Successfully.", 4);
+									cRestoreList.UpdateExchItems(sExchObj, "Exchange Server Folder Delete Finished Successfully.", (int)BackupStatus.InProgress);
 									object[] param1;
 									param1 = new object[1];
 									param1[0] = "Update Successful, " + sExchObj;
@@ -796,7 +796,7 @@ namespace Delete.UIControls
 								}
 								else
 								{
-									cRestoreList.UpdateExchItems(sExchObj, "Exchange Server Folder Delete Failed, Path(" + sExchObj + ") Reason: " + rExch2010.sessionerror(), 5);
+									cRestoreList.UpdateExchItems(sExchObj, "Exchange Server Folder Delete Failed, Path(" + sExchObj + ") Reason: " + rExch2010.sessionerror(), (int)BackupStatus.Failed);
 									object[] param1;
 									param1 = new object[1];
 									param1[0] = "Update Failed, " + sExchObj;
@@ -804,7 +804,7 @@ namespace Delete.UIControls
 									stat2 = new UpdateStatus(AddThreadStatus);
 									this.Invoke(stat2, param1);
 									cRestoreList.RemoveExchangeItem(sExchObj);
-									Manager.WriteLog("Exchange Server Folder Delete Failed, Path(" + sExchObj + ") Reason: " + rExch2010.sessionerror(), 0);
+									Manager.WriteLog("Exchange Server Folder Delete Failed, Path(" + sExchObj + ") Reason: " + rExch2010.sessionerror(), (int)Manager.Log_Level.Log_Standard);
 									restoreError = true;
 									rExch2010.hasRestoreErrors = false;
 									hasExchangeRestoreErrors = true;
@@ -828,7 +828,7 @@ namespace Delete.UIControls
 					}
 					else
 					{
-						Manager.WriteLog("\n Error: Error connecting to Exchange Server", 0);
+						Manager.WriteLog("\n Error: Error connecting to Exchange Server", (int)Manager.Log_Level.Log_Standard);
 						object[] param1 = new object[1];
 						param1[0] = "Error: Error connecting to Exchange Server";
 						UpdateStatus stat1 = new UpdateStatus(AddThreadStatus);
@@ -840,7 +840,7 @@ namespace Delete.UIControls
 						// deletion.
 						foreach (string sExchObj in alist)
 						{
-							cRestoreList.UpdateExchItems(sExchObj, "Exchange Server Login Failed", 5);
+							cRestoreList.UpdateExchItems(sExchObj, "Exchange Server Login Failed", (int)BackupStatus.Failed);
 							cRestoreList.RemoveExchangeItem(sExchObj);
 							String sPath = System.IO.Path.Combine(Manager.AppendBS(Manager.RefPath) + "Exchange Server", sExchObj);
 							if (dirRmv.Count > 0)
@@ -862,7 +862,7 @@ namespace Delete.UIControls
 					{
 						try
 						{
-							Manager.WriteLog("Delete Item: " + rm, 0);
+							Manager.WriteLog("Delete Item: " + rm, (int)Manager.Log_Level.Log_Standard);
 							if (rm != " ")
 								System.IO.Directory.Delete(rm, true);
 						}
@@ -887,9 +887,9 @@ namespace Delete.UIControls
 						while (exchItems.MoveNext())
 						{
 							string sExchObj = (string)exchItems.Current;
-							Manager.WriteLog("Delete Exchange Item " + sExchObj, 0);
+							Manager.WriteLog("Delete Exchange Item " + sExchObj, (int)Manager.Log_Level.Log_Standard);
 							String sPath = System.IO.Path.Combine(Manager.AppendBS(Manager.RefPath) + "Exchange Server", sExchObj);
-							Manager.WriteLog("Item path: " + sPath,0);
+							Manager.WriteLog("Item path: " + sPath,(int)Manager.Log_Level.Log_Standard);
 							try
 							{
 								//GET THE FILES NAME not the entire path
@@ -902,8 +902,8 @@ namespace Delete.UIControls
 									string[] sMainName = Strings.Split(sFilename, ".", -1, CompareMethod.Text);
 									string sCompletePath = System.IO.Path.Combine(Manager.AppendBS(sPath), sFilename);
 									string sDestPath = AppendBS(System.IO.Path.Combine(AppendBS(Exch2010RedirectLocation), sExchObj)) + sMainName[0] + ".pst";
-									Manager.WriteLog("Complete path: " + sCompletePath, 0);
-									Manager.WriteLog("Destination path: " + sDestPath, 0);
+									Manager.WriteLog("Complete path: " + sCompletePath, (int)Manager.Log_Level.Log_Standard);
+									Manager.WriteLog("Destination path: " + sDestPath, (int)Manager.Log_Level.Log_Standard);
 									object[] param1;
 									param1 = new object[1];
 									param1[0] = "Updating " + sExchObj;
@@ -948,7 +948,7 @@ namespace Delete.UIControls
 											UpdateStatus stat21;
 											stat21 = new UpdateStatus(AddThreadStatus);
 											this.Invoke(stat21, param11);
-											cRestoreList.UpdateExchItems(sExchObj, "Exchange Item Copy Failed.", 5);
+											cRestoreList.UpdateExchItems(sExchObj, "Exchange Item Copy Failed.", (int)BackupStatus.Failed);
 											cRestoreList.RemoveExchangeItem(sExchObj);
 											restoreError = true;
 											hasExchangeRestoreErrors = true;
@@ -956,8 +956,8 @@ namespace Delete.UIControls
 									}
 									else
 									{
-										cRestoreList.UpdateExchItems(sExchObj, "Exchange Item delete failed. Redirected path does not exist.", 5);
-										Manager.WriteLog("Exchange Redirected path does not exist.", 0);
+										cRestoreList.UpdateExchItems(sExchObj, "Exchange Item delete failed. Redirected path does not exist.", (int)BackupStatus.Failed);
+										Manager.WriteLog("Exchange Redirected path does not exist.", (int)Manager.Log_Level.Log_Standard);
 										cRestoreList.RemoveExchangeItem(sExchObj);
 										restoreError = true;
 										hasExchangeRestoreErrors = true;
@@ -967,7 +967,7 @@ namespace Delete.UIControls
 								// queued has copied all its files.
 								if (cRestoreList.ExchangeList.Contains(sExchObj))
 								{
-									cRestoreList.UpdateExchItems(sExchObj, "Exchange Server Folder Delete Finished Successfully.", 4);
+									cRestoreList.UpdateExchItems(sExchObj, "Exchange Server Folder Delete Finished Successfully.", (int)BackupStatus.InProgress);
 									object[] param11;
 									param11 = new object[1];
 									param11[0] = "Copy Successful, " + sExchObj;
@@ -979,9 +979,9 @@ namespace Delete.UIControls
 							}
 							catch (Exception x)
 							{
-								cRestoreList.UpdateExchItems(sExchObj, "Exchange Item Delete Failed, Path(" + sExchObj + ") Reason: " + x.Message, 5);
+								cRestoreList.UpdateExchItems(sExchObj, "Exchange Item Delete Failed, Path(" + sExchObj + ") Reason: " + x.Message, (int)BackupStatus.Failed);
 								cRestoreList.RemoveExchangeItem(sExchObj);
-								Manager.WriteLog("ERROR in Deleting Exchange Objects,Error: " + x.Message, 0);
+								Manager.WriteLog("ERROR in Deleting Exchange Objects,Error: " + x.Message, (int)Manager.Log_Level.Log_Standard);
 								object[] param1 = new object[1];
 								param1[0] = "ERROR in Deleting Exchange Objects,Error: " + x.Message;
 								UpdateStatus stat1 = new UpdateStatus(AddThreadStatus);
@@ -1000,7 +1000,7 @@ namespace Delete.UIControls
 					{
 						try
 						{
-							Manager.WriteLog("Delete Item: " + rm, 0);
+							Manager.WriteLog("Delete Item: " + rm, (int)Manager.Log_Level.Log_Standard);
 							if (rm != " ")
 								System.IO.Directory.Delete(rm, true);
 						}

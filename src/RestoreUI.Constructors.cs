@@ -187,7 +187,7 @@ namespace Delete.UIControls
             // Dev logging is forced on after the registry value is read, so the DLog setting has
             // no effect in this constructor.
             Manager.DevLog = "TRUE";
-            Manager.WriteLog("Calling - DeleteUI()...", 2);
+            Manager.WriteLog("Calling - DeleteUI()...", (int)Manager.Log_Level.Log_Verbose);
             if (!string.IsNullOrEmpty(Manager.DevLog.ToString()))
             {
                 lblRedirect.Text = "";
@@ -453,7 +453,7 @@ namespace Delete.UIControls
                         {
                             if (Manager.DevLog.ToUpper() == "TRUE" || (Manager.DevLog.ToUpper() == "DFS"))
                             {
-                                Manager.WriteLog("Error Handling - tmrRestoreTick()", 3);
+                                Manager.WriteLog("Error Handling - tmrRestoreTick()", (int)Manager.Log_Level.Log_Trace);
                             }
                             // Any pending Exchange work holds back completion. It runs on a pool
                             // thread, which clears bExchRestoreinProgress when it is done.
@@ -480,14 +480,14 @@ namespace Delete.UIControls
                                             AddStatus(GetIniFileString(langfile, "delete", "Msg3", "Delete Completed With Errors."));
                                         else
                                             AddStatus(GetIniFileString(langfile, "restore", "Msg3", "Restore Completed With Errors."));
-                                        Manager.WriteLog("Delete completed with Errors ...", 0);
+                                        Manager.WriteLog("Delete completed with Errors ...", (int)Manager.Log_Level.Log_Standard);
                                     }
                                     else
                                     {
                                         if (bSwitchDelete)
                                         {
                                             AddStatus("Delete Completed With Errors.");
-                                            Manager.WriteLog("Delete completed with Errors ...", 0);
+                                            Manager.WriteLog("Delete completed with Errors ...", (int)Manager.Log_Level.Log_Standard);
                                         }
                                         else
                                             AddStatus("Restore Completed With Errors.");
@@ -501,7 +501,7 @@ namespace Delete.UIControls
                                             AddStatus(GetIniFileString(langfile, "delete", "Deleted", "Delete Completed."));
                                         else
                                             AddStatus(GetIniFileString(langfile, "restore", "RestoreCompleted", "Restore Completed."));
-                                        Manager.WriteLog("Delete completed ...", 0);
+                                        Manager.WriteLog("Delete completed ...", (int)Manager.Log_Level.Log_Standard);
                                     }
                                     else
                                     {
@@ -509,7 +509,7 @@ namespace Delete.UIControls
                                             AddStatus("Delete Completed.");
                                         else
                                             AddStatus("Restore Complete.");
-                                        Manager.WriteLog("Delete completed ...", 0);
+                                        Manager.WriteLog("Delete completed ...", (int)Manager.Log_Level.Log_Standard);
                                     }
                                 }
                                 // Stopping the timer here ends the polling for this run.
@@ -526,7 +526,7 @@ namespace Delete.UIControls
                                 {
                                     if (bSilentInterface)
                                     {
-                                        Manager.WriteLog("The Machine has to be restarted for the System State Delete to take effect.", 0);
+                                        Manager.WriteLog("The Machine has to be restarted for the System State Delete to take effect.", (int)Manager.Log_Level.Log_Standard);
                                     }
                                     else
                                     {
@@ -545,8 +545,8 @@ namespace Delete.UIControls
                         {
                             if (Manager.DevLog.ToUpper() == "TRUE" || (Manager.DevLog.ToUpper() == "DFS"))
                             {
-                                Manager.WriteLog("Final step : bLoadCustom - " + bLoadCustom.ToString(), 3);
-                                Manager.WriteLog("DependentFileExist - " + Manager.DependentFileExist.ToString(), 3);
+                                Manager.WriteLog("Final step : bLoadCustom - " + bLoadCustom.ToString(), (int)Manager.Log_Level.Log_Trace);
+                                Manager.WriteLog("DependentFileExist - " + Manager.DependentFileExist.ToString(), (int)Manager.Log_Level.Log_Trace);
                             }
                             if (bLoadCustom)
                             {
@@ -555,12 +555,12 @@ namespace Delete.UIControls
                                     if (Manager.DependentFileExist)
                                     {
                                         AddStatus("Delete completed with warning(s).");
-                                        Manager.WriteLog("Delete completed with warning(s) ...", 0);
+                                        Manager.WriteLog("Delete completed with warning(s) ...", (int)Manager.Log_Level.Log_Standard);
                                     }
                                     else
                                     {
                                         AddStatus(GetIniFileString(langfile, "delete", "Delete", "Delete Complete."));
-                                        Manager.WriteLog("Delete completed  ...", 0);
+                                        Manager.WriteLog("Delete completed  ...", (int)Manager.Log_Level.Log_Standard);
                                     }
                                 }
                             }
@@ -572,13 +572,13 @@ namespace Delete.UIControls
                                     {
                                         AddStatus("Delete completed with warning(s).");
                                         btnRestore.Enabled = true;
-                                        Manager.WriteLog("Delete completed with warning(s) ...", 0);
-                                        Manager.WriteLog("Update Progress Item .....", 3);
+                                        Manager.WriteLog("Delete completed with warning(s) ...", (int)Manager.Log_Level.Log_Standard);
+                                        Manager.WriteLog("Update Progress Item .....", (int)Manager.Log_Level.Log_Trace);
                                     }
                                     else
                                     {
                                         AddStatus("Delete Completed.");
-                                        Manager.WriteLog("Delete completed  ...", 0);
+                                        Manager.WriteLog("Delete completed  ...", (int)Manager.Log_Level.Log_Standard);
                                     }
                                 }
                             }
@@ -590,7 +590,7 @@ namespace Delete.UIControls
                 //tracks all code errors which are classified as programmatic errors
                 catch (Exception AllEx)
                 {
-                    Manager.WriteLog("ERROR in Timer_Event, Error: " + AllEx.Message, 0);
+                    Manager.WriteLog("ERROR in Timer_Event, Error: " + AllEx.Message, (int)Manager.Log_Level.Log_Standard);
                 }
                 bOperationinProgress = false;
             }
@@ -763,7 +763,7 @@ namespace Delete.UIControls
             if (btnRestore.Text == "Cancel")
             {
                 cancelflg = true;
-                Manager.WriteLog("Cancelled by user", 0);
+                Manager.WriteLog("Cancelled by user", (int)Manager.Log_Level.Log_Standard);
                 tmrRestore.Enabled = false;
                 Clear();
                 return;
@@ -891,7 +891,7 @@ namespace Delete.UIControls
                                 }
                                 if (Manager.DevLog.ToUpper() == "TRUE" || (Manager.DevLog.ToUpper() == "DFS"))
                                 {
-                                    Manager.WriteLog("Exchange Delete Count - " + cRestoreList.ExchRestoreCount().ToString(), 3);
+                                    Manager.WriteLog("Exchange Delete Count - " + cRestoreList.ExchRestoreCount().ToString(), (int)Manager.Log_Level.Log_Trace);
                                 }
 
                                 if (bExchItemSelected)

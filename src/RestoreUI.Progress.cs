@@ -19,7 +19,7 @@ namespace Delete.UIControls
 			double TotalFileSize=0;
 			if (Manager.DevLog.ToUpper() == "TRUE"|| Manager.DevLog.ToUpper() == "DFS")
 			{
-				Manager.WriteLog("UpdateAllItems()... ", 3);
+				Manager.WriteLog("UpdateAllItems()... ", (int)Manager.Log_Level.Log_Trace);
 			}
 			if (!bSilentInterface)
 			{
@@ -95,11 +95,11 @@ namespace Delete.UIControls
 								// sdblCompSize.
 								if(cRestoreList.patchexistcount !=0)
 								{
-									Manager.WriteLog("Update All items...........", 3);
+									Manager.WriteLog("Update All items...........", (int)Manager.Log_Level.Log_Trace);
 									cItem.SubItems[2].Text = "0.00";
 									TotalFileSize = TotalFileSize + colRestore.sdblCompSize; //'switch stuff
 									cItem.SubItems[3].Text  = Manager.FileSize(Convert.ToInt64(TotalFileSize));//'switch stuff
-									Manager.WriteLog("Update All items :" + cItem.SubItems[3].Text.ToString(), 3);		
+									Manager.WriteLog("Update All items :" + cItem.SubItems[3].Text.ToString(), (int)Manager.Log_Level.Log_Trace);		
 								
 								}
 								else
@@ -797,12 +797,12 @@ namespace Delete.UIControls
 				{
 					// An empty list only gets logged. Restore_Tick is not called and no started
 					// event is raised.
-					Manager.WriteLog("No files marked for delete, Please mark the files in the database and try the delete again", 0);
+					Manager.WriteLog("No files marked for delete, Please mark the files in the database and try the delete again", (int)Manager.Log_Level.Log_Standard);
 				}
 			}
 			catch (System.Exception ex) 
 			{
-				Manager.WriteLog("ERROR in Restore_Start, Error:" + ex.Message, 0);
+				Manager.WriteLog("ERROR in Restore_Start, Error:" + ex.Message, (int)Manager.Log_Level.Log_Standard);
 			}
 		}
 

@@ -76,7 +76,7 @@ namespace Delete.UIControls
                 }
                 catch (Exception ex)
                 {
-                    Manager.WriteLog("ERROR in reading Exchange Server Connection parameters: " + ex.Message, 0);
+                    Manager.WriteLog("ERROR in reading Exchange Server Connection parameters: " + ex.Message, (int)Manager.Log_Level.Log_Standard);
                 }
                 try
                 {
@@ -91,19 +91,19 @@ namespace Delete.UIControls
 
                             this.Invoke(new UpdateStatus(AddThreadStatus), new object[] { "Connecting to Exchange Server" });
 
-                            Manager.WriteLog("\n Login to Exchange Server(FQDN:" + exchFQDN + ",Domain: " + exchServer, 0);
+                            Manager.WriteLog("\n Login to Exchange Server(FQDN:" + exchFQDN + ",Domain: " + exchServer, (int)Manager.Log_Level.Log_Standard);
                             exchBackup.Open(exchFQDN, exchServer, exchUser, exchPassword);
                         }
 
                     }
                     else
                     {
-                        Manager.WriteLog("CreateConnection Failed", 0);
+                        Manager.WriteLog("CreateConnection Failed", (int)Manager.Log_Level.Log_Standard);
                     }
                 }
                 catch (Exception e)
                 {
-                    Manager.WriteLog("\n Error: " + e.Message, 0);
+                    Manager.WriteLog("\n Error: " + e.Message, (int)Manager.Log_Level.Log_Standard);
                     this.Invoke(new UpdateStatus(AddThreadStatus), new object[] { "Error: " + e.Message });
                     hasExchangeRestoreErrors = true;
                     bexchError = true;
@@ -118,10 +118,10 @@ namespace Delete.UIControls
                     {
                         string exchItem = (string)exchEnum.Current;
 
-                        Manager.WriteLog("Delete Exchange Item " + exchItem, 0);
+                        Manager.WriteLog("Delete Exchange Item " + exchItem, (int)Manager.Log_Level.Log_Standard);
                         string exchvpath = Path.Combine(Manager.AppendBS(Manager.RefPath) + @"Exchange Server", exchItem);
                         
-                        Manager.WriteLog("Deleting Exchange Objects: " + exchItem, 0);
+                        Manager.WriteLog("Deleting Exchange Objects: " + exchItem, (int)Manager.Log_Level.Log_Standard);
                         this.Invoke(new UpdateStatus(AddThreadStatus), new object[] { "Updating " + exchItem });
 
                         try
@@ -134,9 +134,9 @@ namespace Delete.UIControls
                                 if (!exchBackup.startRestore(exchvpath, overWriteData))
                                 {
                                     this.Invoke(new UpdateStatus(AddThreadStatus), new object[] { "Update Failed, " + exchItem });
-                                    cRestoreList.UpdateExchItems(exchItem, "Exchange Server Folder Delete Failed, Path(" + exchItem + ") Reason: " + exchBackup.RestoreErrorMessage, 5);
+                                    cRestoreList.UpdateExchItems(exchItem, "Exchange Server Folder Delete Failed, Path(" + exchItem + ") Reason: " + exchBackup.RestoreErrorMessage, (int)BackupStatus.Failed);
                                     cRestoreList.RemoveExchangeItem(exchItem);
-                                    Manager.WriteLog("Exchange Server Folder Delete Failed, Path(" + exchItem + ") Reason: " + exchBackup.RestoreErrorMessage, 0);
+                                    Manager.WriteLog("Exchange Server Folder Delete Failed, Path(" + exchItem + ") Reason: " + exchBackup.RestoreErrorMessage, (int)Manager.Log_Level.Log_Standard);
                                     bexchError = true;
                                     hasExchangeRestoreErrors = true;
                                 }
@@ -149,9 +149,9 @@ namespace Delete.UIControls
                                     if (exchBackup.hasRestoreErrors)
                                     {
                                         this.Invoke(new UpdateStatus(AddThreadStatus), new object[] { "Update Failed, " + exchItem });
-                                        cRestoreList.UpdateExchItems(exchItem, "Exchange Server Folder Delete Failed, Path(" + exchItem + ") Reason: " + exchBackup.RestoreErrorMessage, 5);
+                                        cRestoreList.UpdateExchItems(exchItem, "Exchange Server Folder Delete Failed, Path(" + exchItem + ") Reason: " + exchBackup.RestoreErrorMessage, (int)BackupStatus.Failed);
                                         cRestoreList.RemoveExchangeItem(exchItem);
-                                        Manager.WriteLog("Exchange Server Folder Delete Failed, Path(" + exchItem + ") Reason: " + exchBackup.RestoreErrorMessage, 0);
+                                        Manager.WriteLog("Exchange Server Folder Delete Failed, Path(" + exchItem + ") Reason: " + exchBackup.RestoreErrorMessage, (int)Manager.Log_Level.Log_Standard);
                                         bexchError = true;
                                         exchBackup.RestoreErrorMessage = "";
                                         exchBackup.hasRestoreErrors = false;
@@ -161,7 +161,7 @@ namespace Delete.UIControls
                                     {
                                         this.Invoke(new UpdateStatus(AddThreadStatus), new object[] { "Update Successful, " + exchItem });
                                         cRestoreList.RemoveExchangeItem(exchItem);
-                                        cRestoreList.UpdateExchItems(exchItem, "Exchange Server Folder Delete Finished Successfully.", 4);
+                                        cRestoreList.UpdateExchItems(exchItem, "Exchange Server Folder Delete Finished Successfully.", (int)BackupStatus.InProgress);
                                         try
                                         {
                                             // Paths are added to the cleanup list only once, so
@@ -203,10 +203,10 @@ namespace Delete.UIControls
                                     // records that this item's failure was already reported.
                                     if (exchBackup.hasRestoreErrors)
                                     {
-                                        cRestoreList.UpdateExchItems(exchItem, "Exchange Server Folder Delete Failed, Path(" + exchItem + ") Reason: " + exchBackup.RestoreErrorMessage, 5);
+                                        cRestoreList.UpdateExchItems(exchItem, "Exchange Server Folder Delete Failed, Path(" + exchItem + ") Reason: " + exchBackup.RestoreErrorMessage, (int)BackupStatus.Failed);
                                         this.Invoke(new UpdateStatus(AddThreadStatus), new object[] { "Update Failed, " + exchItem });
                                         cRestoreList.RemoveExchangeItem(exchItem);
-                                        Manager.WriteLog("Exchange Server Folder Delete Failed, Path(" + exchItem + ") Reason: " + exchBackup.RestoreErrorMessage, 0);
+                                        Manager.WriteLog("Exchange Server Folder Delete Failed, Path(" + exchItem + ") Reason: " + exchBackup.RestoreErrorMessage, (int)Manager.Log_Level.Log_Standard);
                                         bexchError = true;
                                         exchBackup.RestoreErrorMessage = "";
                                         exchBackup.hasRestoreErrors = false;
@@ -222,7 +222,7 @@ namespace Delete.UIControls
 
                                     this.Invoke(new UpdateStatus(AddThreadStatus), new object[] { "Update Successful, " + exchItem });
                                     cRestoreList.RemoveExchangeItem(exchItem);
-                                    cRestoreList.UpdateExchItems(exchItem, "Exchange Server Folder Delete Finished Successfully.", 4);
+                                    cRestoreList.UpdateExchItems(exchItem, "Exchange Server Folder Delete Finished Successfully.", (int)BackupStatus.InProgress);
                                     try
                                     {
                                         if (delItems.Count > 0)
@@ -246,10 +246,10 @@ namespace Delete.UIControls
                                     // reported this item, so it is not logged twice.
                                     if (!findError)
                                     {
-                                        cRestoreList.UpdateExchItems(exchItem, "Exchange Server Folder Delete Failed, Path(" + exchItem + ") Reason: " + exchBackup.RestoreErrorMessage, 5);
+                                        cRestoreList.UpdateExchItems(exchItem, "Exchange Server Folder Delete Failed, Path(" + exchItem + ") Reason: " + exchBackup.RestoreErrorMessage, (int)BackupStatus.Failed);
                                         this.Invoke(new UpdateStatus(AddThreadStatus), new object[] { "Update Failed, " + exchItem });
                                         cRestoreList.RemoveExchangeItem(exchItem);
-                                        Manager.WriteLog("Exchange Server Folder Delete Failed(Not Reported), Path(" + exchItem + ") Reason: " + exchBackup.RestoreErrorMessage, 0);
+                                        Manager.WriteLog("Exchange Server Folder Delete Failed(Not Reported), Path(" + exchItem + ") Reason: " + exchBackup.RestoreErrorMessage, (int)Manager.Log_Level.Log_Standard);
                                         bexchError = true;
                                         exchBackup.RestoreErrorMessage = "";
                                         exchBackup.hasRestoreErrors = false;
@@ -279,7 +279,7 @@ namespace Delete.UIControls
                 }
                 else
                 {
-                    Manager.WriteLog("\n Error: " + exchBackup.SessionError, 0);
+                    Manager.WriteLog("\n Error: " + exchBackup.SessionError, (int)Manager.Log_Level.Log_Standard);
                     this.Invoke(new UpdateStatus(AddThreadStatus), new object[] { "Error: " + exchBackup.SessionError });
                     bexchError = true;
                                     
@@ -301,7 +301,7 @@ namespace Delete.UIControls
                         // Skips the placeholder added at the start.
                         if (delItem != " ")
                         {
-                            Manager.WriteLog("Delete Item: " + delItem, 0);
+                            Manager.WriteLog("Delete Item: " + delItem, (int)Manager.Log_Level.Log_Standard);
                             // Directory.Delete without the recursive flag only removes empty
                             // folders. Failures are ignored so that one locked folder does not
                             // stop the rest.
@@ -367,7 +367,7 @@ namespace Delete.UIControls
 
                 // DBType 0 uses OleDb and 1 uses SQL Server. Any other value runs no update and
                 // reports nothing.
-                if (Manager.DBType == 0)
+                if (Manager.DBType == (int)DBTypes.DB_Provider_OLEDB)
                 {
                     try
                     {
@@ -385,10 +385,10 @@ namespace Delete.UIControls
                     }
                     catch (Exception e)
                     {
-                        Manager.WriteLog("Excp(ClearMarkedFiles) - " + e.Message.ToString(), 0);
+                        Manager.WriteLog("Excp(ClearMarkedFiles) - " + e.Message.ToString(), (int)Manager.Log_Level.Log_Standard);
                     }
                 }
-                else if (Manager.DBType == 1)
+                else if (Manager.DBType == (int)DBTypes.DB_Provider_ODBC)
                 {
                     try
                     {
@@ -404,14 +404,14 @@ namespace Delete.UIControls
                     }
                     catch (Exception e)
                     {
-                        Manager.WriteLog("Excp(ClearMarkedFiles) - " + e.Message.ToString(), 0);
+                        Manager.WriteLog("Excp(ClearMarkedFiles) - " + e.Message.ToString(), (int)Manager.Log_Level.Log_Standard);
                     }
                 }
                
             }
             catch (Exception e)
             {
-                Manager.WriteLog("Excp(ClearMarkedFiles) - " + e.Message.ToString(), 0);
+                Manager.WriteLog("Excp(ClearMarkedFiles) - " + e.Message.ToString(), (int)Manager.Log_Level.Log_Standard);
 
             }
         }

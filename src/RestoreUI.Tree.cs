@@ -113,7 +113,7 @@ namespace Delete.UIControls
 		//Form Functions
 		private void LoadControls()
 		{
-			Manager.WriteLog("Loading Controls...", 0);
+			Manager.WriteLog("Loading Controls...", (int)Manager.Log_Level.Log_Standard);
 			try {
 				this.LoadSwitchDeleteSettings();
 				Microsoft.Win32.RegistryKey objRegEdit = default(Microsoft.Win32.RegistryKey);
@@ -221,7 +221,7 @@ namespace Delete.UIControls
 
 				this.AddStatus("");
 			} catch (System.Exception ex) {
-				Manager.WriteLog("LoadControls - " + ex.Message.ToString(), 0);
+				Manager.WriteLog("LoadControls - " + ex.Message.ToString(), (int)Manager.Log_Level.Log_Standard);
 			}
 		}
 
@@ -290,11 +290,11 @@ namespace Delete.UIControls
 				}
 
 				this.AddStatus("Connecting to server..." + strIP);
-				Manager.WriteLog("Connecting to Server, Address: " + strIP + " ,Port: " + strPort, 0);
+				Manager.WriteLog("Connecting to Server, Address: " + strIP + " ,Port: " + strPort, (int)Manager.Log_Level.Log_Standard);
 				status = this.cRestoreList.ConnectToServer(strIP, System.Convert.ToInt32(strPort));
 
-				Manager.WriteLog("Connected  to server, Result : " + status, 0);
-				Manager.WriteLog("Selected location(s) for delete : " + Manager.BackupLocation.ToUpper(), 0);
+				Manager.WriteLog("Connected  to server, Result : " + status, (int)Manager.Log_Level.Log_Standard);
+				Manager.WriteLog("Selected location(s) for delete : " + Manager.BackupLocation.ToUpper(), (int)Manager.Log_Level.Log_Standard);
 				Manager.bDependentFileExist = false;
 
 				if (!status) {
@@ -474,7 +474,7 @@ namespace Delete.UIControls
 			//Default Node Image
 			cRestore cRestHolder = new cRestore(false);
 			colRestore ColRest = new colRestore();
-			Manager.WriteLog("Calling - Additem Method....", 3);
+			Manager.WriteLog("Calling - Additem Method....", (int)Manager.Log_Level.Log_Trace);
 			try {
 				if (strNode.Contains("Permission Files:\\p@") == false) {
 					if (strRootNode.EndsWith("\\")) {
@@ -619,13 +619,13 @@ namespace Delete.UIControls
 								ColRest.Add(cRest);
 								tnParent.Tag = ColRest;
 							} catch (System.Exception ex) {
-								Manager.WriteLog("Exchange Entry couldn't be added to the TreeView List, Item: " + strNode + " Error: " + ex.Message, 0);
+								Manager.WriteLog("Exchange Entry couldn't be added to the TreeView List, Item: " + strNode + " Error: " + ex.Message, (int)Manager.Log_Level.Log_Standard);
 							}
 						} else {
 							tnParent.Tag = cRest;
 						}
 					}
-					Manager.WriteLog("Tree node Checked ...()", 3);
+					Manager.WriteLog("Tree node Checked ...()", (int)Manager.Log_Level.Log_Trace);
 					//Check Only if file selected.
 					if (colRestore.SChecked) {
 						tnParent.Checked = true;
@@ -1023,7 +1023,7 @@ namespace Delete.UIControls
 			} catch (System.Exception ex) {
 				if ((strRetVal == null || strRetVal == "")) {
 					if (bSilentInterface) {
-						Manager.WriteLog("Erron in decryption, Error Information: " + ex.Message, 0);
+						Manager.WriteLog("Erron in decryption, Error Information: " + ex.Message, (int)Manager.Log_Level.Log_Standard);
 					} else {
 						System.Windows.Forms.MessageBox.Show("Erron in decryption, Error Information: ", ex.Message);
 					}
@@ -1048,7 +1048,7 @@ namespace Delete.UIControls
 				}
 			} catch (System.Exception ex) {
 				if (retVal == null || retVal == "") {
-					Manager.WriteLog("ERROR in decryption, Error Information: " + ex.Message.ToString(), 0);
+					Manager.WriteLog("ERROR in decryption, Error Information: " + ex.Message.ToString(), (int)Manager.Log_Level.Log_Standard);
 				}
 			}
 			return retVal;

@@ -932,7 +932,7 @@ namespace Delete.UIControls
 
                         if (FtpResponse.Code == 220)
                             welcomMess = FtpResponse.Text;
-                        Manager.WriteLog("gTokenstring : " + (string.IsNullOrEmpty(strtokenKey) ? "" : "********"), 3);
+                        Manager.WriteLog("gTokenstring : " + (string.IsNullOrEmpty(strtokenKey) ? "" : "********"), (int)Manager.Log_Level.Log_Trace);
                         if (welcomMess != null)
                         {
                             rc = welcomMess.LastIndexOf(sdigit);
@@ -1082,7 +1082,7 @@ namespace Delete.UIControls
             catch (Exception ex)
             {
                 sFtpError = ex.Message;
-                Manager.WriteLog("ERROR in connecting to server," + ex.Message, 0);
+                Manager.WriteLog("ERROR in connecting to server," + ex.Message, (int)Manager.Log_Level.Log_Standard);
             }
             return bok;
         }
@@ -1259,7 +1259,7 @@ namespace Delete.UIControls
         /// </summary>
         public void RestoreFTP(object obj)
         {
-            Manager.WriteLog("Calling - DeleteFTP()...", 3);
+            Manager.WriteLog("Calling - DeleteFTP()...", (int)Manager.Log_Level.Log_Trace);
             #region Initiate Variables in the method
             string tmpfile = null;
             string sStoreName;
@@ -1318,7 +1318,7 @@ namespace Delete.UIControls
                             // DownloadFile.
                             if (!cCurrRestore.BaseLocalFile && !cCurrRestore.BaseCSFile)
                             {
-                                Manager.WriteLog("Inside RESTORE FTP Method:3:1",3);
+                                Manager.WriteLog("Inside RESTORE FTP Method:3:1",(int)Manager.Log_Level.Log_Trace);
                             }
                             bok1 = DownloadFile(strBaseTmpfile, sStoreName, cCurrRestore.bSubFolder, cCurrRestore.bPrepSize, cCurrRestore.SNID, cCurrRestore.Ext, cCurrRestore.FileName);
                             Manager.WriteLog("Delayed REgion(1)... : ");
@@ -1327,7 +1327,7 @@ namespace Delete.UIControls
                             {
                                 if (Manager.DevLog.ToUpper() == "TRUE" || Manager.DevLog.ToUpper() == "DFS")
                                 {
-                                    Manager.WriteLog("calling - DeleteFileFromServer(1)... ",3);
+                                    Manager.WriteLog("calling - DeleteFileFromServer(1)... ",(int)Manager.Log_Level.Log_Trace);
                                 }
                                 
                                 if (Delete_From_Database(cCurrRestore.Ext, cCurrRestore.SubFolder, cCurrRestore.FileName, cCurrRestore.PatchName, cCurrRestore.SNID, cCurrRestore.PatchType, cCurrRestore.StoreName, cCurrRestore.lngLongPathID))
@@ -1471,7 +1471,7 @@ namespace Delete.UIControls
                 }
                 if (cCurrRestore.LocalFile && cCurrRestore.CSFile)
                 {
-                    Manager.WriteLog("Inside RESTORE FTP Method:5:1", 3);
+                    Manager.WriteLog("Inside RESTORE FTP Method:5:1", (int)Manager.Log_Level.Log_Trace);
                     bok = DownloadFile(tmpfile, sStoreName, cCurrRestore.SubFolder, cCurrRestore.PrepSize, cCurrRestore.SNID, cCurrRestore.Ext, cCurrRestore.FileName);
                 }
                 else
@@ -1483,7 +1483,7 @@ namespace Delete.UIControls
 
                     if (Manager.DevLog.ToUpper() == "TRUE" || Manager.DevLog.ToUpper() == "DFS")
                     {
-                        Manager.WriteLog("calling DeleteFileFromServer(4)... ",3);
+                        Manager.WriteLog("calling DeleteFileFromServer(4)... ",(int)Manager.Log_Level.Log_Trace);
                     }
                     
                     if (Delete_From_Database(cCurrRestore.Ext, cCurrRestore.SubFolder, cCurrRestore.FileName, cCurrRestore.PatchName, cCurrRestore.SNID, cCurrRestore.PatchType, cCurrRestore.StoreName, cCurrRestore.lngLongPathID))
@@ -1558,7 +1558,7 @@ namespace Delete.UIControls
             {
                 if (Manager.DevLog.ToUpper() == "TRUE" || Manager.DevLog.ToUpper() == "DFS")
                 {
-                    Manager.WriteLog( "RestoreFTP Fail Handle 1",3);
+                    Manager.WriteLog( "RestoreFTP Fail Handle 1",(int)Manager.Log_Level.Log_Trace);
                 }
                 
                 IncrementDownloadCount();
@@ -1588,7 +1588,7 @@ namespace Delete.UIControls
             {
                 if (Manager.DevLog.ToUpper() == "TRUE" || Manager.DevLog.ToUpper() == "DFS")
                 {
-                    Manager.WriteLog( "RestoreFTP Fail Handle 2",3);
+                    Manager.WriteLog( "RestoreFTP Fail Handle 2",(int)Manager.Log_Level.Log_Trace);
                 }
                 
                 // To decide between retrying and failing, the code checks whether the temporary
@@ -1607,7 +1607,7 @@ namespace Delete.UIControls
                 {
                     if (Manager.DevLog.ToUpper() == "TRUE" || Manager.DevLog.ToUpper() == "DFS")
                     {
-                        Manager.WriteLog("RestoreFTP Fail Handle 3",3);
+                        Manager.WriteLog("RestoreFTP Fail Handle 3",(int)Manager.Log_Level.Log_Trace);
                     }
                     cCurrRestore.DownloadRetryCount = cCurrRestore.DownloadRetryCount + 1;
                     // Retries count per entry against intDownloadRetryCount (default 5). Once the
@@ -1625,7 +1625,7 @@ namespace Delete.UIControls
                     {
                         if (Manager.DevLog.ToUpper() == "TRUE" || Manager.DevLog.ToUpper() == "DFS")
                         {
-                            Manager.WriteLog("RestoreFTP Fail Handle 4",3);
+                            Manager.WriteLog("RestoreFTP Fail Handle 4",(int)Manager.Log_Level.Log_Trace);
                         }
                         if (!bHandleBaseFile)
                         {
@@ -1644,7 +1644,7 @@ namespace Delete.UIControls
                 {
                     if (Manager.DevLog.ToUpper() == "TRUE" || Manager.DevLog.ToUpper() == "DFS")
                     {
-                        Manager.WriteLog("RestoreFTP Fail Handle 5",3);
+                        Manager.WriteLog("RestoreFTP Fail Handle 5",(int)Manager.Log_Level.Log_Trace);
                     }
                     cCurrRestore.DownloadRetryCount = cCurrRestore.DownloadRetryCount + 1;
                     // StopDownload (set on a 550 reply) fails the entry at once, without waiting
@@ -1653,7 +1653,7 @@ namespace Delete.UIControls
                     {
                         if (Manager.DevLog.ToUpper() == "TRUE" || Manager.DevLog.ToUpper() == "DFS")
                         {
-                            Manager.WriteLog("RestoreFTP Fail Handle 6",3);
+                            Manager.WriteLog("RestoreFTP Fail Handle 6",(int)Manager.Log_Level.Log_Trace);
                         }
                         IncrementDownloadErrorCount();
                         IncrementRestoreErrorCount();
@@ -1666,7 +1666,7 @@ namespace Delete.UIControls
                     {
                         if (Manager.DevLog.ToUpper() == "TRUE" || Manager.DevLog.ToUpper() == "DFS")
                         {
-                            Manager.WriteLog("RestoreFTP Fail Handle 7",3);
+                            Manager.WriteLog("RestoreFTP Fail Handle 7",(int)Manager.Log_Level.Log_Trace);
                         }
                         cCurrRestore.Status = 0;
                         Manager.WriteLog("Delete Completed With Warning(s).");
@@ -1682,7 +1682,7 @@ namespace Delete.UIControls
         private void DeletecatLngpath(long lnglongPathID)
         {
             string strQuery = "Delete from [Catalog] Where LPathID = " + lnglongPathID;
-            if (Manager.DBType == 0)
+            if (Manager.DBType == (int)DBTypes.DB_Provider_OLEDB)
             {
                 OleDbCommand cmd = new OleDbCommand();
                 try
@@ -1708,7 +1708,7 @@ namespace Delete.UIControls
                     cmd = null;
                 }
             }
-            else if (Manager.DBType == 1)
+            else if (Manager.DBType == (int)DBTypes.DB_Provider_ODBC)
             {
                 SqlCommand cmd = new SqlCommand();
                 try
@@ -1747,17 +1747,17 @@ namespace Delete.UIControls
             DataTable dtpath = new DataTable();
             string strGetLpath = "";
             strFileName = strFileName.Replace("'", "''");
-            if (Manager.DBType == 0)
+            if (Manager.DBType == (int)DBTypes.DB_Provider_OLEDB)
             {
                 strGetLpath = "Select LpathID from [Catalog] Where [Filename]=N'" + strFileName + "'";
             }
-            else if (Manager.DBType == 1)
+            else if (Manager.DBType == (int)DBTypes.DB_Provider_ODBC)
             {
                 strGetLpath = "Select LpathID from [Catalog] Where Filename='" + strFileName + "'"
                                                + " " + "AND ([storename]= '" + SqlQuote(strStorName) + "' AND [Extension] = '" + SqlQuote(strFileExtension) + "' AND [SetNameId]= '" + lngSetID + "')";
             }                                             
         
-            if (Manager.DBType == 0)
+            if (Manager.DBType == (int)DBTypes.DB_Provider_OLEDB)
             {
                 OleDbCommand cmd = new OleDbCommand();
 
@@ -1801,7 +1801,7 @@ namespace Delete.UIControls
                     return blpexists;
                 }
             }
-            else if (Manager.DBType == 1)
+            else if (Manager.DBType == (int)DBTypes.DB_Provider_ODBC)
             {
                 SqlCommand cmd = new SqlCommand();
 
@@ -1854,7 +1854,7 @@ namespace Delete.UIControls
         private void deleteCat()
         {
             string strDeleteQuery = "DELETE FROM [Catalog] WHERE [LPathID] IN (" + trimend + ")";
-            if (Manager.DBType == 0)
+            if (Manager.DBType == (int)DBTypes.DB_Provider_OLEDB)
             {
                 OleDbCommand cmd = new OleDbCommand();
                 try
@@ -1882,7 +1882,7 @@ namespace Delete.UIControls
                     cmd = null;
                 }
             }
-            else if (Manager.DBType == 1)
+            else if (Manager.DBType == (int)DBTypes.DB_Provider_ODBC)
             {
                 SqlCommand cmd = new SqlCommand();
                 try
@@ -1916,7 +1916,7 @@ namespace Delete.UIControls
         /// </summary>
         public void RestoreBaseFTP(object obj)
         {
-            Manager.WriteLog("Calling RestoreBaseFTP...", 0);
+            Manager.WriteLog("Calling RestoreBaseFTP...", (int)Manager.Log_Level.Log_Standard);
             string sStoreName;
             string tmpfile;
             string strBackpname;
@@ -1949,7 +1949,7 @@ namespace Delete.UIControls
                 bok = DownloadFile(tmpfile, sStoreName, cCurrRestore.bSubFolder, cCurrRestore.bPrepSize, cCurrRestore.SNID, cCurrRestore.Ext, cCurrRestore.FileName);
             }
 
-            Manager.WriteLog("Delayed Region (7) ",3);
+            Manager.WriteLog("Delayed Region (7) ",(int)Manager.Log_Level.Log_Trace);
             if (bok & bSwitchDelete)
             {
                 if (Manager.DevLog.ToUpper() == "TRUE" || Manager.DevLog.ToUpper() == "DFS")
@@ -1974,13 +1974,13 @@ namespace Delete.UIControls
             {
                 if (Manager.DevLog.ToUpper() == "TRUE" || Manager.DevLog.ToUpper() == "DFS")
                 {
-                    Manager.WriteLog( "RestoreBaseFTP Fail Handle 1",3);
+                    Manager.WriteLog( "RestoreBaseFTP Fail Handle 1",(int)Manager.Log_Level.Log_Trace);
                 }
                 if (System.IO.File.Exists(tmpfile))
                 {
                     if (Manager.DevLog.ToUpper() == "TRUE" || Manager.DevLog.ToUpper() == "DFS")
                     {
-                        Manager.WriteLog("RestoreBaseFTP Fail Handle 2",3);
+                        Manager.WriteLog("RestoreBaseFTP Fail Handle 2",(int)Manager.Log_Level.Log_Trace);
                     }
                     cCurrRestore.DownloadRetryCount = cCurrRestore.DownloadRetryCount + 1;
                     if (cCurrRestore.DownloadRetryCount >= intDownloadRetryCount)
@@ -1997,7 +1997,7 @@ namespace Delete.UIControls
                 {
                     if (Manager.DevLog.ToUpper() == "TRUE" || Manager.DevLog.ToUpper() == "DFS")
                     {
-                        Manager.WriteLog("RestoreBaseFTP Fail Handle 3",3);
+                        Manager.WriteLog("RestoreBaseFTP Fail Handle 3",(int)Manager.Log_Level.Log_Trace);
                     }
                     cCurrRestore.DownloadRetryCount = cCurrRestore.DownloadRetryCount + 1;
                     if (cCurrRestore.DownloadRetryCount >= intDownloadRetryCount)
@@ -2162,7 +2162,7 @@ namespace Delete.UIControls
             Dart.PowerTCP.Ftp.FtpFile ftpFile = null;
             if (Manager.DevLog.ToUpper() == "TRUE" || Manager.DevLog.ToUpper() == "DFS")
             {
-                Manager.WriteLog("calling DownloadFile()...",3);
+                Manager.WriteLog("calling DownloadFile()...",(int)Manager.Log_Level.Log_Trace);
             }
            
             sFtpError = "";
@@ -2230,7 +2230,7 @@ namespace Delete.UIControls
                 // The store name is the text after the last '/' of the server path. It is the key
                 // for looking up this entry's Patchname in the catalogue.
                 bitrefpathname = temmpbitbackuppath(bit_path, strFileName, strExtension, lngsetnameID);
-                Manager.WriteLog("Bit referencee patch :" + bitrefpathname,3);
+                Manager.WriteLog("Bit referencee patch :" + bitrefpathname,(int)Manager.Log_Level.Log_Trace);
                 if (!string.IsNullOrEmpty(bitrefpathname))
                 {
                     // The cached patch file for this entry is removed from PatchRefPath before any
@@ -2250,7 +2250,7 @@ namespace Delete.UIControls
                     bitrefpathname = bitrefpathname.Trim();
                     if (String.IsNullOrEmpty(bitrefpathname))
                     {
-                        Manager.WriteLog("Check for Base :" +bitrefpathname,3);
+                        Manager.WriteLog("Check for Base :" +bitrefpathname,(int)Manager.Log_Level.Log_Trace);
                         // CheckPachExist and CheckPachExistExclude both overwrite bPatchExist. The
                         // flags are then set explicitly so that only the "Delete = 0" match blocks
                         // the deletion.
@@ -2274,7 +2274,7 @@ namespace Delete.UIControls
                     }
                     if (!bPatchExist)
                     {
-                        Manager.WriteLog("Checking Weather Patch Exists .......",3);
+                        Manager.WriteLog("Checking Weather Patch Exists .......",(int)Manager.Log_Level.Log_Trace);
                         // When the file may be deleted, the base file named in the Patch table for
                         // this catalogue ID is also dropped from the local cache.
                         basepath = temmpbitbackuppathbasefile(cCurrRestore.RcdID);
@@ -2292,7 +2292,7 @@ namespace Delete.UIControls
                 }
                 catch (System.Exception ex)
                 {
-                    Manager.WriteLog("ERROR in CheckPachExist() - " + ex.Message.ToString(), 3);
+                    Manager.WriteLog("ERROR in CheckPachExist() - " + ex.Message.ToString(), (int)Manager.Log_Level.Log_Trace);
                     // If the dependency check fails, deletion goes ahead as though no patch
                     // existed.
                     bPatchExist = false;
@@ -2304,7 +2304,7 @@ namespace Delete.UIControls
 
                     if (Manager.DevLog.ToUpper() == "TRUE" || Manager.DevLog.ToUpper() == "DFS")
                     {
-                        Manager.WriteLog("Deleting file from " + Manager.BackupLocation.ToUpper().ToString() + " location(s) : " + (bCloud).ToString() + ", " + bSwitchDelete.ToString(),3);
+                        Manager.WriteLog("Deleting file from " + Manager.BackupLocation.ToUpper().ToString() + " location(s) : " + (bCloud).ToString() + ", " + bSwitchDelete.ToString(),(int)Manager.Log_Level.Log_Trace);
                     }
                     
                     sFtpError = "";
@@ -2328,9 +2328,9 @@ namespace Delete.UIControls
                     {
                         if (bServer && bSwitchDelete)
                         {
-                            Manager.WriteLog("PatchRefPath :" + PatchRefPath,3);
+                            Manager.WriteLog("PatchRefPath :" + PatchRefPath,(int)Manager.Log_Level.Log_Trace);
                             ftpClient.Delete(bkstorename);
-                            Manager.WriteLog("File deleted from server -" + bkstorename,3);
+                            Manager.WriteLog("File deleted from server -" + bkstorename,(int)Manager.Log_Level.Log_Trace);
                         }
                     }
                     if (Manager.BackupLocation == "All" || Manager.BackupLocation == "Cloud")
@@ -2343,17 +2343,17 @@ namespace Delete.UIControls
                             dlpath = Manager.AppendFS(strCSPath, sSubFolder) + sHostFile;
                             if (Manager.DevLog.ToUpper() == "TRUE" || Manager.DevLog.ToUpper() == "DFS")
                             {
-                                Manager.WriteLog("Cloud path - " + dlpath,3);
+                                Manager.WriteLog("Cloud path - " + dlpath,(int)Manager.Log_Level.Log_Trace);
                             }
                             
                             if (System.IO.File.Exists(dlpath))
                             {
                                 System.IO.File.Delete(dlpath);
-                                Manager.WriteLog("File Deleted from Cloud -" + dlpath, 3);
+                                Manager.WriteLog("File Deleted from Cloud -" + dlpath, (int)Manager.Log_Level.Log_Trace);
                             }
                             else
                             {
-                                Manager.WriteLog("File not exist in  Cloud -" + dlpath,3);
+                                Manager.WriteLog("File not exist in  Cloud -" + dlpath,(int)Manager.Log_Level.Log_Trace);
                             }
                         }
                     }
@@ -2364,17 +2364,17 @@ namespace Delete.UIControls
                             dlpath = Manager.AppendFS(strLocalTransferPath, sSubFolder) + sHostFile;
                             if (Manager.DevLog.ToUpper() == "TRUE" || Manager.DevLog.ToUpper() == "DFS")
                             {
-                                Manager.WriteLog("Local path - " + dlpath,3);
+                                Manager.WriteLog("Local path - " + dlpath,(int)Manager.Log_Level.Log_Trace);
                             }
                             
                             if (System.IO.File.Exists(dlpath))
                             {
                                 System.IO.File.Delete(dlpath);
-                                Manager.WriteLog("File Deleted from LOCAL -" + dlpath,3);
+                                Manager.WriteLog("File Deleted from LOCAL -" + dlpath,(int)Manager.Log_Level.Log_Trace);
                             }
                             else
                             {
-                                Manager.WriteLog("File not exist in local path - " + dlpath,3);
+                                Manager.WriteLog("File not exist in local path - " + dlpath,(int)Manager.Log_Level.Log_Trace);
                             }
                         }
                     }
@@ -2520,9 +2520,9 @@ namespace Delete.UIControls
             string patchname1="";
             string strGetBITPatch = "Select [BasePatchname] from [Patch] where [CatalogID]=" + CatID;
             
-            Manager.WriteLog("Query of temmpbitbackuppathbasefile() :" + strGetBITPatch, 3);
+            Manager.WriteLog("Query of temmpbitbackuppathbasefile() :" + strGetBITPatch, (int)Manager.Log_Level.Log_Trace);
             OleDbDataReader dr = null;
-            if (Manager.DBType == 0)
+            if (Manager.DBType == (int)DBTypes.DB_Provider_OLEDB)
             {
                 OleDbCommand cmd = new OleDbCommand();
                 try
@@ -2558,7 +2558,7 @@ namespace Delete.UIControls
             }
 
 
-            else if (Manager.DBType == 1)
+            else if (Manager.DBType == (int)DBTypes.DB_Provider_ODBC)
             {
                 SqlCommand cmd1 = new SqlCommand();
                 SqlDataReader dr1 = null;
@@ -2607,17 +2607,17 @@ namespace Delete.UIControls
             string patchname="";
             string strGetBITPatch = "";
             storname = storname.Replace("'", "''");
-            if (Manager.DBType == 0)
+            if (Manager.DBType == (int)DBTypes.DB_Provider_OLEDB)
             {
                 strGetBITPatch = "Select [Patchname] from [Catalog] where [Storename]='" + storname + "'";
             }
-            else if (Manager.DBType == 1)
+            else if (Manager.DBType == (int)DBTypes.DB_Provider_ODBC)
             {
                 strGetBITPatch = "Select [Patchname] from [Catalog] WHERE [Filename] = N'" + SqlQuote(strFileName) + "'"
                                                + " " + "AND ([Extension] = '" + SqlQuote(strExtension) + "'"+" "+ "AND [SetNameID] = '"+ lngSetID + "'" + " " + "AND [StoreName] = N'" + storname + "')";
             }
             OleDbDataReader dr = null;
-            if (Manager.DBType == 0)
+            if (Manager.DBType == (int)DBTypes.DB_Provider_OLEDB)
             {
                 OleDbCommand cmd = new OleDbCommand();
                 try
@@ -2653,7 +2653,7 @@ namespace Delete.UIControls
             }
           
             
-            else if (Manager.DBType == 1)
+            else if (Manager.DBType == (int)DBTypes.DB_Provider_ODBC)
             {
                 SqlCommand cmd1 = new SqlCommand();
                 SqlDataReader dr1 = null;
@@ -2695,7 +2695,7 @@ namespace Delete.UIControls
         #region functions for Patch exists check
         private OleDbDataReader getPatchfiles(long SetnameID, string fname, string strname)
         {
-            Manager.WriteLog("Calling getPatchfiles().....",0);
+            Manager.WriteLog("Calling getPatchfiles().....",(int)Manager.Log_Level.Log_Standard);
             OleDbCommand cmd1 = new OleDbCommand();
             OleDbDataReader dr1 = null;
 
@@ -2747,7 +2747,7 @@ namespace Delete.UIControls
         private void deleteCat(long ID)
         {
             string strDel = "DELETE FROM [Catalog] WHERE [ID]=" + ID + "";
-            if (Manager.DBType == 0)
+            if (Manager.DBType == (int)DBTypes.DB_Provider_OLEDB)
             {
                 OleDbCommand cmd = new OleDbCommand();
                 try
@@ -2773,7 +2773,7 @@ namespace Delete.UIControls
                 }
 
             }
-            else if (Manager.DBType == 1)
+            else if (Manager.DBType == (int)DBTypes.DB_Provider_ODBC)
             {
                 SqlCommand cmd = new SqlCommand();
                 try
@@ -2810,22 +2810,22 @@ namespace Delete.UIControls
             Manager.WriteLog("CALLING getBackupLoc(colRestore)...");
             string strQuery = "";
             string strResult = "";
-            Manager.WriteLog("Store Name Characters(getBackupLoc) " + sHostFile, 3);
-            Manager.WriteLog("File Extensions(getBackupLoc) " + strExtension, 3);
-            Manager.WriteLog("SetNameID(getBackupLoc) " + lngsetID.ToString(), 3);
-            Manager.WriteLog("FileName(getBackupLoc) " + strFileName, 3);
+            Manager.WriteLog("Store Name Characters(getBackupLoc) " + sHostFile, (int)Manager.Log_Level.Log_Trace);
+            Manager.WriteLog("File Extensions(getBackupLoc) " + strExtension, (int)Manager.Log_Level.Log_Trace);
+            Manager.WriteLog("SetNameID(getBackupLoc) " + lngsetID.ToString(), (int)Manager.Log_Level.Log_Trace);
+            Manager.WriteLog("FileName(getBackupLoc) " + strFileName, (int)Manager.Log_Level.Log_Trace);
             try
             {
                 sHostFile = sHostFile.Replace("'", "''");
-                if (Manager.DBType == 0)
+                if (Manager.DBType == (int)DBTypes.DB_Provider_OLEDB)
                 {
                     strQuery = "SELECT BackupLocation FROM [Catalog] WHERE [StoreName] = '" + sHostFile + "'" + " And [SubFolder] = '" + SqlQuote(sSubFolder) + "'";
                 }
-                else if (Manager.DBType == 1)
+                else if (Manager.DBType == (int)DBTypes.DB_Provider_ODBC)
                 {
                     strQuery = "SELECT BackupLocation FROM [Catalog] WHERE [Filename] = N'" + SqlQuote(strFileName) + "'" + " " + "AND ([Extension] = '" + SqlQuote(strExtension) + "'" + " " + "AND [SetNameID] = '" + lngsetID + "'" + " " + "AND [StoreName] = N'" + sHostFile + "')";
                 }
-                if (Manager.DBType == 0)
+                if (Manager.DBType == (int)DBTypes.DB_Provider_OLEDB)
                 {
                     try
                     {
@@ -2861,7 +2861,7 @@ namespace Delete.UIControls
                         Manager.WriteLog("ERROR in getBackupLoc(colRestore) - " + ex.Message.ToString());
                     }
                 }
-                else if (Manager.DBType == 1)
+                else if (Manager.DBType == (int)DBTypes.DB_Provider_ODBC)
                 {
 
                     try
@@ -2937,7 +2937,7 @@ namespace Delete.UIControls
             }
             catch (Exception ex)
             {
-                Manager.WriteLog("ERROR in GetBackupLoc(colRestore) - " + ex.Message.ToString(),0);
+                Manager.WriteLog("ERROR in GetBackupLoc(colRestore) - " + ex.Message.ToString(),(int)Manager.Log_Level.Log_Standard);
                 oleDB.Close();
                 return "";
             }
@@ -3158,25 +3158,25 @@ namespace Delete.UIControls
         public string GetStoreName(string sExt, string sSubFolder, string sFName, long lngSetNameID)
         {
             Manager.WriteLog("CALLING GetStoreName()...");
-            Manager.WriteLog("FileExtension(GetStoreName) " + sExt, 3);
-            Manager.WriteLog("FileName(GetStoreName) " + sFName, 3);
-            Manager.WriteLog("SetNameID(GetStoreName) " + lngSetNameID.ToString(), 3);
+            Manager.WriteLog("FileExtension(GetStoreName) " + sExt, (int)Manager.Log_Level.Log_Trace);
+            Manager.WriteLog("FileName(GetStoreName) " + sFName, (int)Manager.Log_Level.Log_Trace);
+            Manager.WriteLog("SetNameID(GetStoreName) " + lngSetNameID.ToString(), (int)Manager.Log_Level.Log_Trace);
             string strQuery = "";
             string strResult = "";
             try
             {
                 sFName = sFName.Replace("'", "''");
                 Manager.WriteLog("Filename for Storename Chars:" + sFName);
-                if (Manager.DBType == 0)
+                if (Manager.DBType == (int)DBTypes.DB_Provider_OLEDB)
                 {
                     strQuery = "SELECT StoreName FROM [Catalog] WHERE [Filename] = '" + sFName + "' And ([Extension] = '" + SqlQuote(sExt) + "' Or [SubFolder] = '" + SqlQuote(sSubFolder) + "') And [SetNameID] = " + lngSetNameID;
                 }
-                else if (Manager.DBType == 1)
+                else if (Manager.DBType == (int)DBTypes.DB_Provider_ODBC)
                 {
                     strQuery = "SELECT StoreName FROM [Catalog] WHERE [Filename] = N'" + sFName + "' And ([Extension] = '" + SqlQuote(sExt) + "' AND [SetNameID] = '" + lngSetNameID + "')";
                 }
                 Manager.WriteLog("GetStoreName(QUERY)  -  " + strQuery);
-                if (Manager.DBType == 0)
+                if (Manager.DBType == (int)DBTypes.DB_Provider_OLEDB)
                 {
 
                     OleDbCommand cmd = new OleDbCommand();
@@ -3208,7 +3208,7 @@ namespace Delete.UIControls
 
                     }
                 }
-                else if (Manager.DBType == 1)
+                else if (Manager.DBType == (int)DBTypes.DB_Provider_ODBC)
                 {
                     SqlCommand cmd = new SqlCommand();
 
@@ -3260,11 +3260,11 @@ namespace Delete.UIControls
         /// </summary>
         public bool Delete_From_Database(string sExt, string sSubFolder, string sFName, string sPName, long lSetID, long PType, string strStoreName, long lngLongPathID)
         {
-            Manager.WriteLog("CALLING - DeleteFileFromServer()...",3);
-            Manager.WriteLog( "FileName(DeleteFileFromServer()) - " + sFName,3);
-            Manager.WriteLog("SetName ID(DeleteFileFromServer()) - " + lSetID.ToString(), 3);
-            Manager.WriteLog("File Extension(DeleteFileFromServer()) - " + sExt,3);
-            Manager.WriteLog("StoreName Characters(DeleteFileFromServer()) - " + strStoreName,3);
+            Manager.WriteLog("CALLING - DeleteFileFromServer()...",(int)Manager.Log_Level.Log_Trace);
+            Manager.WriteLog( "FileName(DeleteFileFromServer()) - " + sFName,(int)Manager.Log_Level.Log_Trace);
+            Manager.WriteLog("SetName ID(DeleteFileFromServer()) - " + lSetID.ToString(), (int)Manager.Log_Level.Log_Trace);
+            Manager.WriteLog("File Extension(DeleteFileFromServer()) - " + sExt,(int)Manager.Log_Level.Log_Trace);
+            Manager.WriteLog("StoreName Characters(DeleteFileFromServer()) - " + strStoreName,(int)Manager.Log_Level.Log_Trace);
             string strDeleteQ = "";
             int iRowAffected = 0;
             try
@@ -3290,7 +3290,7 @@ namespace Delete.UIControls
                         Manager.WriteLog("Long Path QUERY -  " + strDeleteQ);
                         Manager.WriteLog("Long Path ID -  " + lngLongPathID.ToString());
                     }
-                    else if (Manager.DBType == 0)
+                    else if (Manager.DBType == (int)DBTypes.DB_Provider_OLEDB)
                     {
                         strDeleteQ = "DELETE FROM [Catalog] WHERE [Filename] = '" + sFName + "'"
                                          + " " + "And ([Extension] = '" + SqlQuote(sExt) + "'"
@@ -3299,7 +3299,7 @@ namespace Delete.UIControls
                                          + " " + "And [StoreName] = '" + SqlQuote(strStoreName) + "'";
                     }
 
-                    else if (Manager.DBType == 1)
+                    else if (Manager.DBType == (int)DBTypes.DB_Provider_ODBC)
                     {
                         // SQL Server matches on name, extension, set and store name. Access
                         // matches on name, either extension or subfolder, and store name.
@@ -3311,7 +3311,7 @@ namespace Delete.UIControls
                     {
                         if (status)
                         {
-                            if (Manager.DBType == 0)
+                            if (Manager.DBType == (int)DBTypes.DB_Provider_OLEDB)
                             {
                                 try
                                 {
@@ -3331,7 +3331,7 @@ namespace Delete.UIControls
                                     throw;
                                 }
                             }
-                            else if (Manager.DBType == 1)
+                            else if (Manager.DBType == (int)DBTypes.DB_Provider_ODBC)
                             {
                                 try
                                 {
@@ -3353,7 +3353,7 @@ namespace Delete.UIControls
                         }
                         else
                         {
-                            Manager.WriteLog("BACKUP LOCATION UPDATED - " + sFName,3);
+                            Manager.WriteLog("BACKUP LOCATION UPDATED - " + sFName,(int)Manager.Log_Level.Log_Trace);
                         }
                     }
                 }
@@ -3418,7 +3418,7 @@ namespace Delete.UIControls
             {
                 strquery = "DELETE FROM [LongPaths256] WHERE [LPathID] = " + lngLongPathID;
                 Manager.WriteLog("LongPaths256  QUERY -  " + strquery);
-                if (Manager.DBType == 0)
+                if (Manager.DBType == (int)DBTypes.DB_Provider_OLEDB)
                 {
                     try
                     {
@@ -3438,7 +3438,7 @@ namespace Delete.UIControls
                         oleDB.Close();
                     }
                 }
-                else if (Manager.DBType == 1)
+                else if (Manager.DBType == (int)DBTypes.DB_Provider_ODBC)
                 {
                     try
                     {
@@ -3502,7 +3502,7 @@ namespace Delete.UIControls
             {
                 sFName = sFName.Replace("'", "''");
                 sQry = "";
-                if (Manager.DBType == 0)
+                if (Manager.DBType == (int)DBTypes.DB_Provider_OLEDB)
                 {
                     sQry = "Select Count(*) from [Catalog] Where [FileName]= '" + sFName + "'"
                         + " " + " AND [FullPfolder]='" + SqlQuote(sSubFolder) + "'"
@@ -3511,7 +3511,7 @@ namespace Delete.UIControls
                         + " " + " [Delete]=1)"
                         + " " + "AND [PatchName] <>''";
                 }
-                else if (Manager.DBType == 1)
+                else if (Manager.DBType == (int)DBTypes.DB_Provider_ODBC)
                 {
                     sQry = "Select Count(*) from [Catalog] Where [FileName]= N'" + sFName + "'"
                         + " " + " AND [FullPfolder]='" + SqlQuote(sSubFolder) + "'"
@@ -3537,7 +3537,7 @@ namespace Delete.UIControls
                             if (!sPName.Contains("\\" + sFolder + "\\"))
                             {
                                 Manager.WriteLog("Tracking Module Break in CheckPatchExist : 3");
-                                if (Manager.DBType == 0)
+                                if (Manager.DBType == (int)DBTypes.DB_Provider_OLEDB)
                                 {
                                     OleDbCommand cmd = new OleDbCommand();
                                     try
@@ -3557,7 +3557,7 @@ namespace Delete.UIControls
                                         NumOfRowAffected = Convert.ToInt32(cmd.ExecuteScalar());
                                         oleDB.Close();
                                         cmd = null;
-                                        Manager.WriteLog("Patch count - " + NumOfRowAffected.ToString(),3);
+                                        Manager.WriteLog("Patch count - " + NumOfRowAffected.ToString(),(int)Manager.Log_Level.Log_Trace);
                                     }
                                     catch (Exception ex)
                                     {
@@ -3567,7 +3567,7 @@ namespace Delete.UIControls
                                         cmd = null;
                                     }
                                 }
-                                else if (Manager.DBType == 1)
+                                else if (Manager.DBType == (int)DBTypes.DB_Provider_ODBC)
                                 {
                                     SqlCommand cmd = new SqlCommand();
 
@@ -3642,28 +3642,28 @@ namespace Delete.UIControls
             {
                 sFName = sFName.Replace("'", "''");
                 sQry = "";
-                if (Manager.DBType == 0)
+                if (Manager.DBType == (int)DBTypes.DB_Provider_OLEDB)
                 {
                     sQry = "Select Count(*) from [Catalog] Where [FileName]= '" + sFName + "'"
                    + " " + " AND [FullPfolder]='" + SqlQuote(sSubFolder) + "'"
                    + " " + "And [Delete] =0"
                    + " " + "AND PatchName <>''";
                 }
-                else if (Manager.DBType == 1)
+                else if (Manager.DBType == (int)DBTypes.DB_Provider_ODBC)
                 {
                     sQry = "Select Count(*) from [Catalog] Where [FileName]= N'" + sFName + "'"
                    + " " + " AND [FullPfolder]='" + SqlQuote(sSubFolder) + "'"
                    + " " + "And [Delete] =0"
                    + " " + "AND PatchName <>''";
                 }
-                Manager.WriteLog("CheckPachExistExclude() - QUERY Check patch Exists - " + sQry,3);
+                Manager.WriteLog("CheckPachExistExclude() - QUERY Check patch Exists - " + sQry,(int)Manager.Log_Level.Log_Trace);
 
                 if (PType.ToString() == "1")
                 {
-                    Manager.WriteLog("Tracking Module Break in CheckPachExistExclude : 1",3);
-                    Manager.WriteLog("DEV LOG:Geting the Patch name CheckPachExistExclude() :" + sPName,3);
-                    Manager.WriteLog("DEV LOG:Geting the Subfolder name CheckPachExistExclude() :" + sSubFolder,3);
-                    Manager.WriteLog("DEV LOG:Geting the Subfolder name CheckPachExistExclude() :" + sFolder,3);
+                    Manager.WriteLog("Tracking Module Break in CheckPachExistExclude : 1",(int)Manager.Log_Level.Log_Trace);
+                    Manager.WriteLog("DEV LOG:Geting the Patch name CheckPachExistExclude() :" + sPName,(int)Manager.Log_Level.Log_Trace);
+                    Manager.WriteLog("DEV LOG:Geting the Subfolder name CheckPachExistExclude() :" + sSubFolder,(int)Manager.Log_Level.Log_Trace);
+                    Manager.WriteLog("DEV LOG:Geting the Subfolder name CheckPachExistExclude() :" + sFolder,(int)Manager.Log_Level.Log_Trace);
                     sPName = @"C:\Temp\RBackup\BitBackup\";// this is used because in the base table only file name along with their full paths from root drive are specified.
                     if (!string.IsNullOrEmpty(sFolder))
                     {
@@ -3673,7 +3673,7 @@ namespace Delete.UIControls
                             if (!sPName.Contains("\\" + sFolder + "\\"))
                             {
                                 Manager.WriteLog("Tracking Module Break in CheckPachExistExclude : 3");
-                                if (Manager.DBType == 0)
+                                if (Manager.DBType == (int)DBTypes.DB_Provider_OLEDB)
                                 {
                                     OleDbCommand cmd = new OleDbCommand();
                                     try
@@ -3692,7 +3692,7 @@ namespace Delete.UIControls
                                         NumOfRowAffected = Convert.ToInt32(cmd.ExecuteScalar());
                                         oleDB.Close();
                                         cmd = null;
-                                        Manager.WriteLog("Patch count - " + NumOfRowAffected.ToString(),3);
+                                        Manager.WriteLog("Patch count - " + NumOfRowAffected.ToString(),(int)Manager.Log_Level.Log_Trace);
                                     }
                                     catch (Exception ex)
                                     {
@@ -3703,7 +3703,7 @@ namespace Delete.UIControls
                                         cmd = null;
                                     }
                                 }
-                                else if (Manager.DBType == 1)
+                                else if (Manager.DBType == (int)DBTypes.DB_Provider_ODBC)
                                 {
                                     SqlCommand cmd = new SqlCommand();
 
@@ -3724,7 +3724,7 @@ namespace Delete.UIControls
                                         NumOfRowAffected = Convert.ToInt32(cmd.ExecuteScalar());
                                         sqlConn.Close();
                                         cmd = null;
-                                        Manager.WriteLog("Patch count - " + NumOfRowAffected.ToString(),3);
+                                        Manager.WriteLog("Patch count - " + NumOfRowAffected.ToString(),(int)Manager.Log_Level.Log_Trace);
                                     }
 
 
@@ -3768,24 +3768,24 @@ namespace Delete.UIControls
         /// </summary>
         public bool UpdatePatchTable(string sFName, string sExt)
         {
-            Manager.WriteLog("CALLING UpdatePatchTable()...",3);
+            Manager.WriteLog("CALLING UpdatePatchTable()...",(int)Manager.Log_Level.Log_Trace);
             string sPathPatch = "";
             int iRowaffected = 0;
 
             try
             {
-                if (Manager.DBType == 0)
+                if (Manager.DBType == (int)DBTypes.DB_Provider_OLEDB)
                 {
                     sPathPatch = "UPDATE [PATCH] SET PatchStatus = 1 WHERE [Filename] = '" + sFName + "'"
                                                               + " " + "AND [BasePatchName] like '" + SqlQuote(sExt) + "%'";
                 }
-                else if (Manager.DBType == 1)
+                else if (Manager.DBType == (int)DBTypes.DB_Provider_ODBC)
                 {
                     sPathPatch = "UPDATE [PATCH] SET PatchStatus = 1 WHERE [Filename] = N'" + sFName + "'"
                                                               + " " + "AND [BasePatchName] like '" + SqlQuote(sExt) + "%'";
                 }
-                Manager.WriteLog("QUERY - " + sPathPatch,3);
-                if (Manager.DBType == 0)
+                Manager.WriteLog("QUERY - " + sPathPatch,(int)Manager.Log_Level.Log_Trace);
+                if (Manager.DBType == (int)DBTypes.DB_Provider_OLEDB)
                 {
                     OleDbCommand cmd = new OleDbCommand();
                     try
@@ -3811,7 +3811,7 @@ namespace Delete.UIControls
                         cmd = null;
                     }
                 }
-                else if (Manager.DBType == 1)
+                else if (Manager.DBType == (int)DBTypes.DB_Provider_ODBC)
                 {
                     SqlCommand cmd = new SqlCommand();
                     try
@@ -3872,14 +3872,14 @@ namespace Delete.UIControls
             {
                 lngLongPathID = 0; //Default to 0
                 sFName = sFName.Replace("'", "''");
-                if (Manager.DBType == 0)
+                if (Manager.DBType == (int)DBTypes.DB_Provider_OLEDB)
                 {
                     strQuery = "SELECT LPathID FROM [Catalog] WHERE [Filename] = '" + sFName + "'"
                                 + " " + "And ([Extension] = '" + SqlQuote(sExt) + "'"
                                 + " " + "Or "
                                 + " " + "[SubFolder] = '" + SqlQuote(sSubFolder) + "')";
                 }
-                else if (Manager.DBType == 1)
+                else if (Manager.DBType == (int)DBTypes.DB_Provider_ODBC)
                 {
                     strQuery = "SELECT LPathID FROM [Catalog] WHERE [Filename] = N'" + sFName + "'"
                                 + " " + "And ([Extension] = '" + SqlQuote(sExt) + "'"
@@ -3887,7 +3887,7 @@ namespace Delete.UIControls
                                 + " " + "[SubFolder] = '" + SqlQuote(sSubFolder) + "')";
                 }
                 Manager.WriteLog("QUERY - " + strQuery);
-                if (Manager.DBType == 0)
+                if (Manager.DBType == (int)DBTypes.DB_Provider_OLEDB)
                 {
                     OleDbCommand cmd = new OleDbCommand();
                     try
@@ -3935,7 +3935,7 @@ namespace Delete.UIControls
                         cmd = null;
                     }
                 }
-                else if (Manager.DBType == 1)
+                else if (Manager.DBType == (int)DBTypes.DB_Provider_ODBC)
                 {
                     SqlCommand cmd = new SqlCommand();
                     try
@@ -4021,16 +4021,16 @@ namespace Delete.UIControls
             try
             {
                 strFileName = strFileName.Replace("'", "''");
-                if (Manager.DBType == 0)
+                if (Manager.DBType == (int)DBTypes.DB_Provider_OLEDB)
                 {
                     strQuery = "SELECT [OrigSize] FROM [Catalog] WHERE [StoreName] = '" + SqlQuote(strStorName) + "'";
                 }
-                if (Manager.DBType==1)
+                if (Manager.DBType== (int)DBTypes.DB_Provider_ODBC)
                 {
                     strQuery = "SELECT [OrigSize] FROM [Catalog] WHERE [Filename] = N'" + strFileName + "'"+ " " + "AND ([Extension] = '" + SqlQuote(strExtension) + "'" + " " + "AND [SetNameID] = '" + lngSetID + "'" + " " + "AND [StoreName] = N'" + SqlQuote(strStorName) + "')";
                 }
                 Manager.WriteLog("QUERY - " + strQuery);
-                if (Manager.DBType == 0)
+                if (Manager.DBType == (int)DBTypes.DB_Provider_OLEDB)
                 {
                     OleDbCommand cmd = new OleDbCommand();
                     try
@@ -4058,7 +4058,7 @@ namespace Delete.UIControls
                         return "0";
                     }
                 }
-                else if (Manager.DBType == 1)
+                else if (Manager.DBType == (int)DBTypes.DB_Provider_ODBC)
                 {
                     SqlCommand cmd = new SqlCommand();
                     try
@@ -4108,7 +4108,7 @@ namespace Delete.UIControls
             try
             {
                 Manager.WriteLog("QUERY - " + sQuery);
-                if (Manager.DBType == 0)
+                if (Manager.DBType == (int)DBTypes.DB_Provider_OLEDB)
                 {
                     OleDbCommand cmdDel = new OleDbCommand();
                     try
@@ -4136,7 +4136,7 @@ namespace Delete.UIControls
                         return false;
                     }
                 }
-                else if (Manager.DBType == 1)
+                else if (Manager.DBType == (int)DBTypes.DB_Provider_ODBC)
                 {
                     SqlCommand cmdDel = new SqlCommand();
                     try
@@ -4270,11 +4270,11 @@ namespace Delete.UIControls
                 if (!bStatus)
                 {
                     string strQueryForUpdate = "";
-                    if (Manager.DBType == 0)
+                    if (Manager.DBType == (int)DBTypes.DB_Provider_OLEDB)
                     {
                         strQueryForUpdate = "UPDATE [Catalog] Set BackupLocation='" + SqlQuote(strDetectBackupLocation) + "'" + " " + "WHERE [Filename] = '" + fName + "'" + " " + "And [Extension] = '" + SqlQuote(sExtension) + "'" + " " + "And [SubFolder] = '" + SqlQuote(sSubFolder) + "'" + " " + "And [StoreName] = '" + SqlQuote(strStoreName) + "'";
                     }
-                    else if (Manager.DBType == 1)
+                    else if (Manager.DBType == (int)DBTypes.DB_Provider_ODBC)
                     {
                         strQueryForUpdate = "UPDATE [Catalog] Set BackupLocation='" + SqlQuote(strDetectBackupLocation) + "'" + " " + "WHERE [Filename] = N'" + fName + "'" + " " + "And ([Extension] = '" + SqlQuote(sExtension) + "'" + " " + "AND [SetNameID] = '" + lngSetID + "'" + " " + "AND [StoreName] = N'" + SqlQuote(strStoreName) + "')";
                     }
@@ -4282,7 +4282,7 @@ namespace Delete.UIControls
                     // The update text is kept so that, if it fails, it can be queued in dtLocCS
                     // for a later retry.
                     strExcpQuery = strQueryForUpdate;
-                    if (Manager.DBType == 0)
+                    if (Manager.DBType == (int)DBTypes.DB_Provider_OLEDB)
                     {
                         OleDbCommand cmdForUpdate = new OleDbCommand();
                         try
@@ -4319,7 +4319,7 @@ namespace Delete.UIControls
                         }
 
                     }
-                    else if (Manager.DBType == 1)
+                    else if (Manager.DBType == (int)DBTypes.DB_Provider_ODBC)
                     {
 
                         SqlCommand cmdForUpdate = new SqlCommand();
@@ -4379,7 +4379,7 @@ namespace Delete.UIControls
             Manager.WriteLog("QUERY - " + strQuery);
             try
             {
-                if (Manager.DBType == 0)
+                if (Manager.DBType == (int)DBTypes.DB_Provider_OLEDB)
                 {
                     OleDbCommand cmd = new OleDbCommand();
                     try
@@ -4407,7 +4407,7 @@ namespace Delete.UIControls
 
 
                 }
-                else if (Manager.DBType == 1)
+                else if (Manager.DBType == (int)DBTypes.DB_Provider_ODBC)
                 {
                     SqlCommand cmd = new SqlCommand();
                     try
@@ -4445,7 +4445,7 @@ namespace Delete.UIControls
             }
             catch (Exception ex)
             {
-                Manager.WriteLog("ERROR in DeleteLongPathEntry() - " + ex.Message.ToString(),0);
+                Manager.WriteLog("ERROR in DeleteLongPathEntry() - " + ex.Message.ToString(),(int)Manager.Log_Level.Log_Standard);
                 return false;
             }
         }
@@ -4480,19 +4480,19 @@ namespace Delete.UIControls
                     sDBPass = Manager.DBPass;
                     _DBPath = Manager.DBPath;
 
-                    if (intDBType == 1)
+                    if (intDBType == (int)DBTypes.DB_Provider_ODBC)
                     {
-                        Manager.WriteLog("SQL Instance - " + sDBServer,3);
-                        Manager.WriteLog("Database  - " + sDBDatabase,3);
-                        Manager.WriteLog("Database UserName - " + sDBUser, 3);
-                        Manager.WriteLog("Database Password - " + (string.IsNullOrEmpty(sDBPass) ? "" : "********"), 3);
+                        Manager.WriteLog("SQL Instance - " + sDBServer,(int)Manager.Log_Level.Log_Trace);
+                        Manager.WriteLog("Database  - " + sDBDatabase,(int)Manager.Log_Level.Log_Trace);
+                        Manager.WriteLog("Database UserName - " + sDBUser, (int)Manager.Log_Level.Log_Trace);
+                        Manager.WriteLog("Database Password - " + (string.IsNullOrEmpty(sDBPass) ? "" : "********"), (int)Manager.Log_Level.Log_Trace);
                     }
                     else
                     {
-                        Manager.WriteLog("Database Path  - " + _DBPath,3);
+                        Manager.WriteLog("Database Path  - " + _DBPath,(int)Manager.Log_Level.Log_Trace);
                     }
                     // connection string initialisation--start
-                    if (Manager.DBType == 1)
+                    if (Manager.DBType == (int)DBTypes.DB_Provider_ODBC)
                     {
                         Manager.WriteLog("STEP 1");
                         _ConnString = "Data Source=" + sDBServer + ";" + "Initial Catalog=" + sDBDatabase + ";" + "Integrated Security=SSPI;MultipleActiveResultSets=true";
@@ -4508,7 +4508,7 @@ namespace Delete.UIControls
                         {
                             _DBPath = "C:\\Program Files\\Remote Backup\\backup.mdb";
                         }
-                        if (intDBType == 0)
+                        if (intDBType == (int)DBTypes.DB_Provider_OLEDB)
                         {
                             _ConnString = "Provider=Microsoft.Jet.OLEDB.4.0;User ID=Admin;Data Source=" + _DBPath;
                         }
@@ -4528,20 +4528,20 @@ namespace Delete.UIControls
                     {
                         _DBPath = "C:\\Program Files\\Remote Backup\\backup.mdb";
                     }
-                    if (intDBType == 0)
+                    if (intDBType == (int)DBTypes.DB_Provider_OLEDB)
                     {
                         _ConnString = "Provider=Microsoft.Jet.OLEDB.4.0;User ID=Admin;Data Source=" + _DBPath;
                     }
                 }
                 // When a password is set, it is masked in the logged connection string.
                 Manager.WriteLog("ConnString - " + (string.IsNullOrEmpty(sDBPass) ? _ConnString.ToString() : _ConnString.Replace(sDBPass, "********")));
-                if (Manager.DBType == 0)
+                if (Manager.DBType == (int)DBTypes.DB_Provider_OLEDB)
                 {
                     oleDB = new OleDbConnection(_ConnString);
                     oleDB.Open();
                     Manager.WriteLog("oleDB opened.");
                 }
-                else if (Manager.DBType == 1)
+                else if (Manager.DBType == (int)DBTypes.DB_Provider_ODBC)
                 {
                     sqlConn = new SqlConnection(_ConnString);
                     sqlConn.Open();
