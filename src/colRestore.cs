@@ -1277,7 +1277,7 @@ namespace Delete.UIControls
             #region if else block
             // PatchType 1 with an existing base: bok is set, so the plain store-name path below is
             // skipped.
-            if (cCurrRestore.PatchType == 1)
+            if (cCurrRestore.PatchType == (long)PatchType.PatchType_FullBackup)
             {
                 Manager.WriteLog("cCurrRestore.PatchType : 1");
                 Manager.WriteLog("cCurrRestore.bBaseExists : " + cCurrRestore.bBaseExists);
@@ -1392,7 +1392,7 @@ namespace Delete.UIControls
                     }
                 }
             }
-            else if (cCurrRestore.PatchType == 2 && cCurrRestore.bPatchExists)
+            else if (cCurrRestore.PatchType == (long)PatchType.PatchType_Differential && cCurrRestore.bPatchExists)
             {
                 tmpfile = cCurrRestore.PatchName;
                 if (cCurrRestore.bBaseExists)
@@ -1493,7 +1493,7 @@ namespace Delete.UIControls
                 }
                 // After the file itself, its base is processed too when it is a patch, or when it
                 // has dependents and no base exists yet.
-                if (cCurrRestore.PatchType == 2 || cCurrRestore.HasDependentFile)
+                if (cCurrRestore.PatchType == (long)PatchType.PatchType_Differential || cCurrRestore.HasDependentFile)
                 {
                     if (!cCurrRestore.bBaseExists)
                     {
@@ -1594,7 +1594,7 @@ namespace Delete.UIControls
                 // To decide between retrying and failing, the code checks whether the temporary
                 // target file exists. For patches and dependent files it checks the base target;
                 // otherwise it checks the file's own target.
-                if (cCurrRestore.PatchType == 2 || cCurrRestore.HasDependentFile)
+                if (cCurrRestore.PatchType == (long)PatchType.PatchType_Differential || cCurrRestore.HasDependentFile)
                 {
                     strfilename_temp = strBaseTmpfile;
                 }
