@@ -1180,7 +1180,7 @@ namespace Delete.UIControls
                 strSqlCommand = "Select [Filename], [StoreName], [LongPathID] from [Catalog] Where [StoreName] = ?";
             }
             oCommand = new OleDbCommand(strSqlCommand, oConnection);
-            oCommand.Parameters.AddWithValue("?", (object)strStoreName ?? String.Empty);
+            oCommand.Parameters.AddWithValue("?", strStoreName ?? String.Empty);
             if (DevLog.ToUpper() == "TRUE" || DevLog.ToUpper() == "DFS")
             {
                 WriteLog("getCatalogueAndLongPath() : Query - " + strSqlCommand,(int)Log_Level.Log_Trace);
