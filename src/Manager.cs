@@ -1161,8 +1161,7 @@ namespace Delete.UIControls
                                                         strFile = "C:\\Program Files\\Remote Backup\\backup.mdb";
                                                     strConnection = "Provider=Microsoft.Jet.OLEDB.4.0;" + "User ID=Admin;" + "Data Source=" + strFile;
                                                 }
-                    string strCon = strConnection;
-                    OleDbConnection oConnection = new OleDbConnection(strCon);
+                    OleDbConnection oConnection = new OleDbConnection(strConnection);
             OleDbCommand oCommand = new OleDbCommand();
             OleDbDataAdapter oAdapter = new OleDbDataAdapter();
             string strSqlCommand = "";
